@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Text;
+using LOL;
+using LOL.RenderEngine;
 
 public partial class AI
 {

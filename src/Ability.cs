@@ -5,6 +5,8 @@ using System.Xml;
 using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.DirectInput;
+using IWClient;
+using LOL;
 
 /// <summary>
 /// Holds every ability definition and the static state for three screens: the attack-preview popup,

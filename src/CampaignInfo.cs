@@ -3,6 +3,7 @@ using System;
 using System.Xml;
 
 using System.IO;
+using IWClient;
 
 public class CampaignInfo
 {

@@ -5,6 +5,8 @@ using System.Collections.Generic;
 using System.Xml;
 
 using System.Drawing;
+using IWClient;
+using LOL;
 
 public class CampaignMission
 {

@@ -6,6 +6,10 @@ using System.IO;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.DirectInput;
 using Microsoft.DirectX;
+using IWClient;
+using LOL;
+using LOL.RenderEngine;
+using TorrobexHoldings;
 
 /// <summary>
 /// Static, single-instance screen: ShowCampaignScreen runs a blocking loop until the cancel button

@@ -9,6 +9,7 @@ using Microsoft.DirectX;
 using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.DirectInput;
 using Microsoft.DirectX.DirectPlay;
+using TorrobexHoldings;
 
 public class ChatLobby
 {

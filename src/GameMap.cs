@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Drawing;
+using IWClient;
+using LOL;
 
 public  class GameMap
 {

@@ -1,5 +1,7 @@
 using Microsoft.DirectX.DirectPlay;
 
+// The fuller GameMessageType in KeyGenerator/KeyGenerator.cs is the one built; this copy stays out.
+#if SHORT_GAME_MESSAGE_TYPE
 /// <summary>
 /// Values are written into packets as the first field, so existing members must keep their numbers.
 /// </summary>
@@ -14,6 +16,7 @@ public enum GameMessageType
     EndTurnConfirm,
     GameStarted
 }
+#endif
 
     /************************************************/
 

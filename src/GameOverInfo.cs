@@ -1,5 +1,6 @@
 using System.Windows.Forms;
 using Microsoft.DirectX.DirectPlay;
+using LOL;
 
 public class GameOverInfo
 {

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Microsoft.DirectX.DirectInput;
 using Microsoft.DirectX.DirectPlay;
+using LOL;
 
 public class GameOverScreen
 {

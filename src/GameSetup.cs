@@ -7,6 +7,9 @@ using Microsoft.DirectX.DirectPlay;
 using Microsoft.DirectX.Direct3D;
 using System.Windows.Forms;
 using LobbyClientTest1;
+using IWClient;
+using LOL;
+using LOL.RenderEngine;
 
 public class GameSetup
 {

@@ -7,7 +7,6 @@ using System.Resources;
 using System.IO;
 using System.Globalization;
 using System.Drawing;
-using Game_Library_Extensions;
 
 /// <summary>
 /// This class holds static information and properties that will

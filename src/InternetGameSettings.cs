@@ -1,4 +1,5 @@
 using Microsoft.DirectX.DirectPlay;
+using LOL;
 
 public class InternetGameSettings
 {

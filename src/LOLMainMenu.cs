@@ -5,6 +5,9 @@ using Microsoft.DirectX.Direct3D;
 using Microsoft.DirectX.DirectSound;
 using Microsoft.DirectX.DirectInput;
 using Microsoft.DirectX.DirectPlay;
+using LOL;
+using LOL.RenderEngine;
+using TorrobexHoldings;
 
 
 /// <summary>

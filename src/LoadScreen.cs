@@ -6,6 +6,8 @@ using Microsoft.DirectX.DirectInput;
 using Device = Microsoft.DirectX.Direct3D.Device;
 using System.Threading;
 using System.Drawing;
+using LOL;
+using LOL.RenderEngine;
 
 /// <summary>
 /// this is the LoadScreen handler, that controls the load screens for LoL.  This one contains the background for the load screens, plus it has member fields to handle loading resources for the main menu and the game instances

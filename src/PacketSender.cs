@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Collections;
 using Microsoft.DirectX;
 using Microsoft.DirectX.DirectPlay;
+using LOL;
 
 /// <summary>
 /// Static sender for one game session; all state is shared, so InitializePacketSender must run

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Drawing;
-using LawOfTheLandCommonClasses;
+using LOL;
 
 public class Player
 {

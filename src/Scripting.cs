@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
-using FontHandler;
+using static FontHandler;
+using LOL;
 
 /// <summary>
 /// Static helpers for campaign-mission scripts and the single tutorial pointer bubble; all state is

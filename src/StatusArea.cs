@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using LOL;
 
 /// <summary>
 /// Side panel on the right of the screen, drawn from x=600. It tracks the previous selection so

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Drawing;
-using FontHandler;
+using static FontHandler;
 using System.Xml;
 
 /// <summary>

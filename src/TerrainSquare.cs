@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using IWClient;
+using LOL;
 
 /// <summary>
 /// One square of the game map: its terrain type, position, ownership and influence state, plus the

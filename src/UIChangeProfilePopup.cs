@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using Microsoft.DirectX.DirectInput;
 using System.Windows.Forms;
+using TorrobexHoldings;
 
 /// <summary>
 /// Modal dialog that lists the stored player profiles and lets the user pick one or create a new

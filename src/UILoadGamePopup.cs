@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using Microsoft.DirectX.DirectInput;
 using System.Windows.Forms;
+using LOL;
 
 /// <summary>
 /// Dialog listing the *.sav files in a folder by name without extension; OnDismiss returns the

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using Microsoft.DirectX;
 using Microsoft.DirectX.DirectInput;
 using Microsoft.DirectX.Direct3D;
+using IWClient;
 
 
 

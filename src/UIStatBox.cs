@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using LOL;
+using LOL.RenderEngine;
 
 /// <summary>
 /// Panel shown at the end of a match, comparing the winner with the loser through a summary page

@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
 using System.Drawing;
+using IWClient;
+using LOL;
 
 public class Unit
 {
@@ -893,7 +895,7 @@ public class Unit
         if (_myGameInProgress.MyGameMap.gameMapTerrainSquares[_myGameInProgress.MyGameMap.SelectedSquareX, _myGameInProgress.MyGameMap.SelectedSquareY].OwningPlayer == _myGameInProgress.PlayersTurn &&
             _myGameInProgress.MyGameMap.gameMapTerrainSquares[_myGameInProgress.MyGameMap.SelectedSquareX, _myGameInProgress.MyGameMap.SelectedSquareY].TerrainType.TerrainHasAbilityComponent("Make") &&
             _myGameInProgress.MyGameMap.gameMapUnits[_myGameInProgress.MyGameMap.SelectedSquareX, _myGameInProgress.MyGameMap.SelectedSquareY] == null &&
-            GameInProgress.ThisGame.CurrentPlayer.ThisPlayerType == Player.PlayerTypes.Human &&
+            GameInProgress.ThisGame.CurrentPlayer.ThisPlayerType == Player.PlayerType.Local &&
             (_myGameInProgress.MyCampaignMission == null || _myGameInProgress.MyCampaignMission.MissionHasPlayerRuleForPlayer("NoBuild", _myGameInProgress.PlayersTurn) == false))
         {
             SetupBuyUnitMenu(_myGameInProgress.MyGameMap.SelectedSquareX, _myGameInProgress.MyGameMap.SelectedSquareY);
@@ -1473,7 +1475,7 @@ public class Unit
         else
         {
             if (GameInProgress.ThisGame.MyGameMap.gameMapTerrainSquares[GameInProgress.ThisGame.MyGameMap.SelectedSquareX, GameInProgress.ThisGame.MyGameMap.SelectedSquareY].OwningPlayer == GameInProgress.ThisGame.PlayersTurn
-                && GameInProgress.ThisGame.CurrentPlayer.ThisPlayerType == Player.PlayerTypes.Human
+                && GameInProgress.ThisGame.CurrentPlayer.ThisPlayerType == Player.PlayerType.Local
                 && (_myGameInProgress.MyCampaignMission == null || _myGameInProgress.MyCampaignMission.MissionHasPlayerRuleForPlayer("NoBuild", _myGameInProgress.PlayersTurn) == false))
             {
                 DrawBuyUnitCard(600 + (int)(200f - 200f * cardSlidePercent), 152);

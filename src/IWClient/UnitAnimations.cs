@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using System.Drawing;
+using LOL;
 
 namespace IWClient
 {

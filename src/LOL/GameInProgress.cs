@@ -10,6 +10,9 @@ using System.Net;
 
 using Microsoft.DirectX.DirectPlay;
 using Microsoft.DirectX.DirectInput;
+using IWClient;
+using LOL.RenderEngine;
+using TorrobexHoldings;
 
 namespace LOL
 {

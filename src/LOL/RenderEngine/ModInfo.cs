@@ -3,6 +3,7 @@ using System.Collections;
 using System.Drawing;
 using System.IO;
 using System.Xml;
+using IWClient;
 
 namespace LOL.RenderEngine
 {
