@@ -16,6 +16,9 @@ public  class GameMap
     public static int NumCellsX = 15;
     public static int NumCellsY = 15;
 
+    // How far the owner's flag drops down its pole when the square's resistance is gone.
+    public static int FlagMaxRaisePixels = 20;
+
     public static Unit UnitToDisplayFullInfoFor = null;
 
     private int x = 0;

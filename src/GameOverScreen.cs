@@ -717,3 +717,22 @@ public class GameOverScreen
         }
     }
 }
+
+// Indexes of the fields in the action-queue strings built above ("CHAT:n|text" and the others).
+public enum CHATARGS
+{
+    PlayerNumber,
+    Message
+}
+
+public enum REMATCHINITIATIONARGS
+{
+    GameID,
+    IncomingClientRole
+}
+
+public enum SERVERDISCONNECTARGS
+{
+    ResultCode,
+    ServerKickMessage
+}

@@ -58,6 +58,9 @@ public class Global
     /// </summary>
     public const int ReconnectTimeoutLength = 120000;
 
+    // Address the donation nag would open; none is given.
+    public const string Donate = "";
+
     public const int GameWindowWidth = 800;
     public const int GameWindowHeight = 600;
 

@@ -35,6 +35,11 @@ public class Player
         AI,
         Neutral
     }
+    // Index into PlayerColor of the colour a player's name is written in.
+    public enum PlayerColorDefs
+    {
+        DefaultColor = 3
+    }
     private int _money = 0;
     private int _playerNumber = 0;
     private bool _hasBuiltAUnit = false;

@@ -13,6 +13,19 @@ public class TerrainSquareType {
 
 	private const string _terrainTypesFile = "TerrainTypes.xml";
 
+	// Road, Water and Bridge are the fixed entries' IDs; the tile variants are keyed by these plus
+	// the sides they join, and the IDs below name the variants that have no side letters.
+	public const string RoadID = "Road";
+	public const string WaterID = "Water";
+	public const string BridgeID = "Bridge";
+	public const string BridgeHID = "BridgeH";
+	public const string BridgeVID = "BridgeV";
+	public const string WaterCornerNEID = "WaterCornerNE";
+	public const string WaterCornerESID = "WaterCornerES";
+	public const string WaterCornerSWID = "WaterCornerSW";
+	public const string WaterCornerNWID = "WaterCornerNW";
+	public const string WaterNoLandID = "WaterNoLand";
+
 	public static Hashtable TerrainSquareTypes = null;
 	public static Hashtable RoadSubtypes = null;
 	public static Hashtable WaterSubtypes = null;

@@ -6,6 +6,13 @@ using LOL;
 
 public class Unit
 {
+    // Indexes into a team colour scheme: the colour the picker shows, and the one for the name.
+    public enum PlayerColorTypes
+    {
+        Primary = 2,
+        Highlight = 3
+    }
+
     private UnitType _myUnitType = null;
     private int _xLocation = 0;
     private int _yLocation = 0;

@@ -69,6 +69,16 @@ namespace IWClient
 
 		#region Properties
 
+		public static int XCellsPerMap
+		{
+			get { return GameMap.NumMaxCellsInAnyMapX; }
+		}
+
+		public static int YCellsPerMap
+		{
+			get { return GameMap.NumMaxCellsInAnyMapY; }
+		}
+
 		public static TerrainSquareType Player1CapitolType
 		{
 			get { return _player1CapitolType; }
