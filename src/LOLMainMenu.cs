@@ -554,6 +554,7 @@ public class LOLMainMenu
             if (_gameStateToUse != null)
             {
                 gameState = _gameStateToUse.GetGameState();
+                _gameStateToUse = null;
             }
             GameOverInfo gameOverInfo = _myGameInProgress.StartGame(gameState);
             GameOverScreen gameOverScreen = new GameOverScreen(gameOverInfo, _mouse, _keyboard);

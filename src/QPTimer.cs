@@ -5,12 +5,17 @@ using System.Runtime.InteropServices;
 /// the counter frequency.
 /// </summary>
 public class QPTimer {
-	//DllImport to query Win32 API
-	[DllImport("Kernel32.dll")]
-	private static extern bool QueryPerformanceCounter(out long lpPerformanceCount);
+	// The high-resolution counter, read through Stopwatch (which uses the Win32 counter on Windows
+	// and works under Mono too).
+	private static bool QueryPerformanceCounter(out long lpPerformanceCount) {
+		lpPerformanceCount = System.Diagnostics.Stopwatch.GetTimestamp();
+		return true;
+	}
 	
-	[DllImport("Kernel32.dll")]
-	private static extern bool QueryPerformanceFrequency(out long lpFrequency);
+	private static bool QueryPerformanceFrequency(out long lpFrequency) {
+		lpFrequency = System.Diagnostics.Stopwatch.Frequency;
+		return true;
+	}
 
 	private long _startTime = 0;
 	private long _recordTime = 0;
