@@ -38,11 +38,12 @@ public class UIChangeProfilePopup : UIPopup
 		_UIControls.Add("ChangeProfileLabel", new UILabel(_UIControls, "Select Profile:", "CardNameFont", _left + 25, _top + 20, System.Drawing.Color.Black, System.Drawing.Color.Black));
 		_UIControls.Add("ChangeProfileList", new UIProfileListbox(_UIControls, _left + 25, _top + 50, 290, 230, System.Drawing.Color.Black, System.Drawing.Color.White));
 
-		// One list entry per registry subkey under the profile settings path.
+		// One list entry per registry subkey under the profile settings path, listed by the Name
+		// stored in it: Mono's registry gives subkey names in lower case.
 		string[] _arrPlayers = Global.Registry.GetSubKeysInKey(Global.RegistryPathToProfileSettings);
 		for (int i = 0; i < _arrPlayers.Length; i++)
 		{
-			((UIProfileListbox)_UIControls["ChangeProfileList"]).AddPlayer((string)_arrPlayers[i]);
+			((UIProfileListbox)_UIControls["ChangeProfileList"]).AddPlayer(Global.Registry.GetRegistryValue(Global.RegistryPathToProfileSettings + _arrPlayers[i] + "\\Name"));
         }
 
 		// Select the player in the list that is our default player
