@@ -188,7 +188,7 @@ public class CampaignScreen
                 // LastIndexOf return -1 and Substring throw.
                 string temp = filename.Substring(filename.LastIndexOf("\\") + 1);
                 temp = temp.Substring(0, temp.LastIndexOf("."));
-                temp = Global.PathToCampaignSaves + thisCampaignName + "\\" + temp + ".sav";
+                temp = (Global.PathToCampaignSaves + thisCampaignName + "\\" + temp + ".sav").Replace('\\', Path.DirectorySeparatorChar);
                 saveExists[m] = false;
                 if (System.IO.File.Exists(temp))
                 {
@@ -510,7 +510,7 @@ public class CampaignScreen
         string filename = _chosenCampaignMission.MapInfo.Filename;
         string temp = filename.Substring(filename.LastIndexOf("\\") + 1);
         temp = temp.Substring(0, temp.LastIndexOf("."));
-        temp = Global.PathToCampaignSaves + LOLMainMenu.ThisMenu.SelectedModInfo.CurrentCampaign.Name + "\\" + temp + ".sav";
+        temp = (Global.PathToCampaignSaves + LOLMainMenu.ThisMenu.SelectedModInfo.CurrentCampaign.Name + "\\" + temp + ".sav").Replace('\\', Path.DirectorySeparatorChar);
         if (System.IO.File.Exists(temp))
         {
             // Show a popup to decide between resuming and starting anew
@@ -561,7 +561,7 @@ public class CampaignScreen
         string filename = _chosenCampaignMission.MapInfo.Filename;
         string temp = filename.Substring(filename.LastIndexOf("\\") + 1);
         temp = temp.Substring(0, temp.LastIndexOf("."));
-        temp = Global.PathToCampaignSaves + LOLMainMenu.ThisMenu.SelectedModInfo.CurrentCampaign.Name + "\\" + temp + ".sav";
+        temp = (Global.PathToCampaignSaves + LOLMainMenu.ThisMenu.SelectedModInfo.CurrentCampaign.Name + "\\" + temp + ".sav").Replace('\\', Path.DirectorySeparatorChar);
 
         _lastSelectedTab = _uiCampaignTabSet.SelectedCampaignTab.TabNumber;
         // The save is read and parsed before it is deleted, so a failed load throws before any
@@ -614,7 +614,7 @@ public class CampaignScreen
         string filename = _chosenCampaignMission.MapInfo.Filename;
         string temp = filename.Substring(filename.LastIndexOf("\\") + 1);
         temp = temp.Substring(0, temp.LastIndexOf("."));
-        temp = Global.PathToCampaignSaves + LOLMainMenu.ThisMenu.SelectedModInfo.CurrentCampaign.Name + "\\" + temp + ".sav";
+        temp = (Global.PathToCampaignSaves + LOLMainMenu.ThisMenu.SelectedModInfo.CurrentCampaign.Name + "\\" + temp + ".sav").Replace('\\', Path.DirectorySeparatorChar);
 
         // Need to delete the save game since it is now in progress
         if (!GameProfile.CurrentGameProfile.IsDev)

@@ -261,7 +261,7 @@ public class SavedGameState
         string subDirectory = pathToFile.Substring(0, pathToFile.LastIndexOf("\\"));
         if (!Directory.Exists(subDirectory))
         {
-            Directory.CreateDirectory(subDirectory);
+            Directory.CreateDirectory(subDirectory.Replace('\\', Path.DirectorySeparatorChar));
         }
 
         try
