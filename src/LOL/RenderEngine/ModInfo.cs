@@ -226,6 +226,8 @@ namespace LOL.RenderEngine
             {
                 DirectoryInfo searchFolder = new DirectoryInfo(Global.PathToCampaign);
                 fileList = searchFolder.GetFiles("*.xml");
+                // In name order, as Windows lists them; the first campaign is the default one.
+                Array.Sort(fileList, (a, b) => string.CompareOrdinal(a.Name, b.Name));
             }
             else
             {
