@@ -2420,11 +2420,11 @@ public class GameSetup
     private void _loadGameDismiss(string fileName)
     {
         string fullFileName = Global.PathToSkirmishSaves + fileName + ".sav";
-        ((UILoadGamePopup)_uiPopup).OnDismiss -= new UILoadGamePopup.DismissEventHandler(_loadGameDismiss);
 
-        // fullFileName always includes the path and ".sav", so this check never returns.
-        if (fullFileName == "")
+        // Enter or Space with no file picked gives an empty name: the popup stays open.
+        if (fileName == "")
             return;
+        ((UILoadGamePopup)_uiPopup).OnDismiss -= new UILoadGamePopup.DismissEventHandler(_loadGameDismiss);
 
         GameSetupInfo gameSetup = null;
         string gameState = "";

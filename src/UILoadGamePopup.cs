@@ -55,13 +55,13 @@ public class UILoadGamePopup : UIPopup
         _uiSaveGameInfoDisplay = new UISaveGameInfoDisplay(_UIControls, _left + 10, _top + 290, null);
 
 		// A missing folder just leaves the list empty.
-		if (System.IO.Directory.Exists(pathToFolder))
+		if (System.IO.Directory.Exists(pathToFolder.Replace('\\', System.IO.Path.DirectorySeparatorChar)))
 		{
 			string display = "";
-			string[] files = System.IO.Directory.GetFiles(pathToFolder, "*.sav");
+			string[] files = System.IO.Directory.GetFiles(pathToFolder.Replace('\\', System.IO.Path.DirectorySeparatorChar), "*.sav");
 			for (int i = 0; i < files.Length; i++)
 			{
-				display = files[i].Substring(files[i].LastIndexOf(@"\") + 1);
+				display = files[i].Substring(files[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
 				display = display.Substring(0, display.LastIndexOf("."));
 				((UIFileListbox)_UIControls["LoadGameList"]).AddFilename(display);
 			}

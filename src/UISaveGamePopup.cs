@@ -40,18 +40,18 @@ public class UISaveGamePopup : UIPopup
         ((UITextbox)this._UIControls["SaveGameFilename"]).OnChange += new UITextbox.ChangeEventHandler(_changedText);
         this._UIControls.Add("SaveGameInfo", new UISaveGameInfoDisplay(this._UIControls, this._left + 10, this._top + 315, gameState));
 
-        if (System.IO.Directory.Exists(pathToFolder))
+        if (System.IO.Directory.Exists(pathToFolder.Replace('\\', System.IO.Path.DirectorySeparatorChar)))
         {
             string tmpFilename = "";
 
             // Only files ending in .sav are listed, and a missing folder simply leaves the list
             // empty.
-            string[] tmpPaths = System.IO.Directory.GetFiles(pathToFolder, "*.sav");
+            string[] tmpPaths = System.IO.Directory.GetFiles(pathToFolder.Replace('\\', System.IO.Path.DirectorySeparatorChar), "*.sav");
             for (int i = 0; i < tmpPaths.Length; i++)
             {
                 // Strips the folder and then the extension, so "C:\\saves\\turn12.sav" becomes
-                // "turn12"; the path must use backslashes and the name must contain a dot.
-                tmpFilename = tmpPaths[i].Substring(tmpPaths[i].LastIndexOf("\\") + 1);
+                // "turn12"; the name must contain a dot.
+                tmpFilename = tmpPaths[i].Substring(tmpPaths[i].LastIndexOf(System.IO.Path.DirectorySeparatorChar) + 1);
                 tmpFilename = tmpFilename.Substring(0, tmpFilename.LastIndexOf("."));
                 ((UIFileListbox)this._UIControls["SaveGameList"]).AddFilename(tmpFilename);
             }

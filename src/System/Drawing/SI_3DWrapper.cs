@@ -3885,7 +3885,8 @@ namespace System.Drawing
             {
                 _spriteList.Clear();
             }
-            _spriteList = new SortedList();
+            // Synchronized: the load screens' worker threads add sprites while the UI thread draws.
+            _spriteList = SortedList.Synchronized(new SortedList());
         }
         /// <summary>
         /// Clears lights out for this particular video Device.
