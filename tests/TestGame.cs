@@ -83,7 +83,7 @@ public static class TestGame
         }
 
         // A click (or key) is seen pressed by one frame and released by the next.
-        public Func<bool> Click(int x, int y, MouseButtons button = MouseButtons.Left)
+        public new Func<bool> Click(int x, int y, MouseButtons button = MouseButtons.Left)
         {
             bool pressed = false;
             return () =>
