@@ -30,7 +30,8 @@ public class CampaignTests
         MapInfo.Player2CityType = (TerrainSquareType)TerrainSquareType.TerrainSquareTypes[raceTwo.ID + "City"];
         GameOverScreen.GameOverScreenActionQueueEvent.InitActionQueue();
         GameSetup.GameSetupInfo setupInfo = new GameSetup.GameSetupInfo(TestGame.ModInfo.Name, player1, player2, false, mission.MapInfo, null, null, GameSetup.TypeOfSetup.Campaign, mission, true);
-        return new GameInProgress(setupInfo, TestGame.Mouse, TestGame.Keyboard, TestGame.Form, TestGame.Menu, TestGame.ModInfo, null, null, mission.Clone());
+        TestGame.Hands user = TestGame.StartUser();
+        return new GameInProgress(setupInfo, user.Mouse, user.Keyboard, TestGame.Form, TestGame.Menu, TestGame.ModInfo, null, null, mission.Clone());
     }
 
     private static string[] QueuedStates()
@@ -109,8 +110,8 @@ public class CampaignTests
         GameInProgress game = NewMissionGame("Tutorial", "A1");
         Scripting.AddActionsToGameActionQueue(new string[] { "VICTORY:" + winner });
 
-        GameOverInfo result = game.StartGame();
-        new GameOverScreen(result, TestGame.Mouse, TestGame.Keyboard);
+        GameOverInfo result = TestGame.Play(game, "", () => false);
+        new GameOverScreen(result, TestGame.User.Mouse, TestGame.User.Keyboard);
 
         Assert.Equal(winner, result.WinningPlayer.PlayerNumber);
         Assert.Equal(unlocksA2, TestGame.ModInfo.CurrentCampaign.IsMissionUnlocked("A2"));

@@ -41,9 +41,9 @@ public static class TestGame
     /// <summary>
     /// The player's hands for games the tests start: a window whose mouse and key events a test
     /// raises, read by the game's own DIMouse and DIKeyboard. Each time the game reads the mouse
-    /// (once a frame), the next step runs first; a step returns true when it is done. Steps still
-    /// waiting at the deadline throw, so a step that never comes true fails its test instead of
-    /// hanging it.
+    /// (once a frame), the next step runs first; a step returns true when it is done. A read past
+    /// the deadline throws, so a step that never comes true, or a screen that never closes after
+    /// the last step, fails its test instead of hanging it.
     /// </summary>
     public class Hands : Form
     {
@@ -63,13 +63,10 @@ public static class TestGame
 
             public override void Update()
             {
-                if (_hands.Steps.Count > 0)
-                {
-                    if (DateTime.Now > _hands.Deadline)
-                        throw new TimeoutException("The user's steps were not done within a minute.");
-                    if (_hands.Steps.Peek()())
-                        _hands.Steps.Dequeue();
-                }
+                if (DateTime.Now > _hands.Deadline)
+                    throw new TimeoutException("The user's steps were not done within a minute.");
+                if (_hands.Steps.Count > 0 && _hands.Steps.Peek()())
+                    _hands.Steps.Dequeue();
                 base.Update();
             }
         }
