@@ -6,8 +6,4 @@ using System.Windows.Forms;
 /// </summary>
 public class Registration : Form
 {
-    public Registration()
-    {
-        this.Text = "Land of Legends Registration";
-    }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the csvorbis Ogg Vorbis decoder (namespace csvorbis): VorbisFile, Info and
 // Decoder.OggToPCM, with the members MusicPlayer.cs calls. The decoding is done by NVorbis; its
-// float samples are turned into integer PCM bytes as read() is asked.
+// float samples are turned into 16-bit PCM bytes.
 using System;
 using System.IO;
 using NVorbis;
@@ -42,12 +42,12 @@ namespace csvorbis
             _reader.SamplePosition = pos;
         }
 
-        // Decodes up to length bytes of interleaved PCM into buffer, word bytes (1 or 2) per sample,
-        // big- or little-endian, signed or unsigned. Returns the bytes written, 0 at end of stream.
+        // Decodes up to length bytes of interleaved PCM into buffer, 16-bit signed little-endian:
+        // the one form MusicPlayer asks for. Returns the bytes written, 0 at end of stream.
         public int read(byte[] buffer, int length, int bigendianp, int word, int sgned, int[] bitstream)
         {
             int channels = _reader.Channels;
-            int count = Math.Min(length, buffer.Length) / (word * channels) * channels;
+            int count = Math.Min(length, buffer.Length) / (2 * channels) * channels;
             if (_samples.Length < count)
                 _samples = new float[count];
             int got = 0;
@@ -57,24 +57,13 @@ namespace csvorbis
                 n = _reader.ReadSamples(_samples, got, count - got);
                 got += n;
             }
-            int high = bigendianp != 0 ? 0 : 1;
             for (int i = 0; i < got; i++)
             {
                 int value = (int)Math.Round(Math.Max(-1f, Math.Min(1f, _samples[i])) * 32767f);
-                if (word == 1)
-                {
-                    value >>= 8;
-                    buffer[i] = (byte)(sgned != 0 ? value : value + 128);
-                }
-                else
-                {
-                    if (sgned == 0)
-                        value += 32768;
-                    buffer[2 * i + high] = (byte)(value >> 8);
-                    buffer[2 * i + 1 - high] = (byte)value;
-                }
+                buffer[2 * i] = (byte)value;
+                buffer[2 * i + 1] = (byte)(value >> 8);
             }
-            return got * word;
+            return got * 2;
         }
 
         internal void Close()

@@ -7,11 +7,7 @@ namespace LobbyClientTest1
         #region Member variable declarations
         private int _playerID;
         private string _username;
-        private int _wins;
-        private int _losses;
-        private int _xp;
         private int _level;
-        private bool _isRegisteredUser;
         private string _preferencesString;
 
         // Experience a player needs for each level above the first.
@@ -39,16 +35,13 @@ namespace LobbyClientTest1
 
         #region Constructors
         /// <summary>
-        /// The lobby always passes 0 as the third argument, and nothing reads it.
+        /// The lobby always passes 0 as the third argument; it, the record, the experience and the
+        /// registered flag are not kept, since nothing reads them from here.
         /// </summary>
         public PlayerObject(int playerID, string username, int unused, int wins, int losses, int xp, int level, bool isRegisteredUser, string preferencesString) {
             _playerID = playerID;
             _username = username;
-            _wins = wins;
-            _losses = losses;
-            _xp = xp;
             _level = level;
-            _isRegisteredUser = isRegisteredUser;
             _preferencesString = preferencesString;
         }
         #endregion
