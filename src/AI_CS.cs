@@ -939,6 +939,7 @@ public partial class AI
                     if (__primary.Value > __other.Value)
                     {
                         index = __nextPrimaryOption;
+                        secondIndex = 0;
                         topUnit = __primary;
                     }
                     else
@@ -1311,9 +1312,11 @@ public partial class AI
                         FriendlyPlayerNum);
                     newUnit.Spend();
                     _gameState.GameMapUnits[__x, __y] = newUnit;
-                    // The early return leaves the old unit in _enemyUnits even though the map
-                    // square now holds the converted unit.
+                    // The old unit is removed from _enemyUnits, since the map square now holds
+                    // the converted unit.
                     _unitDecisions.Add(new UnitDecision(newUnit, this));
+                    _enemyUnits.Remove(oldUnit);
+                    AIMoveMap.ClearPathFindCache();
                     return;
                 }
                 else if (appliedAbility.HasAbilityComponent("TargetKillControl"))
@@ -1327,6 +1330,8 @@ public partial class AI
                     newUnit.CurrentHP = 1;
                     _gameState.GameMapUnits[__x, __y] = newUnit;
                     _unitDecisions.Add(new UnitDecision(newUnit, this));
+                    _enemyUnits.Remove(oldUnit);
+                    AIMoveMap.ClearPathFindCache();
                     return;
                 }
                 else
