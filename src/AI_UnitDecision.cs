@@ -467,7 +467,7 @@ public partial class AI
                     {
                         ValueAfter += 10000;
                     }
-                    if (ActingUnit.HasAbilityComponent("TargetKillTransform"))
+                    if (action.HasAbilityComponent("TargetKillTransform"))
                     {
                         // Value the unit the kill transforms into
                         UnitType __newUnitType = (UnitType)UnitType.UnitTypes[
@@ -783,6 +783,10 @@ public partial class AI
             if (HasMove && mapCell != null)
             {
                 _terrainAfter = mapCell;
+            }
+            else if (!HasMove)
+            {
+                _terrainAfter = _terrainBefore;
             }
         }   
         /// <summary>
