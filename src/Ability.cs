@@ -1168,7 +1168,7 @@ public class Ability
 			Global.DrawingWrapper.DrawSpriteTile(targetFrame1, 0 - currentImageScale, fromLeft, topDistance, currentColor);
 		}
 
-		if ( _battleAnimationPhase >= 2 && _battleAnimationPhase < 4 )
+		if ( _battleAnimationPhase >= 2 && _battleAnimationPhase <= 4 )
 		{
 			Global.DrawingWrapper.DrawSpriteTile(targetFrame1, -1, 400, 0);
 			_lastShownTargetFrameNum = targetFrame1;
