@@ -154,12 +154,15 @@ public class CampaignMission
     }
 
     /// <summary>
-    /// Swaps in new text while the portrait stays in place. _speechTextLines is not recomputed
-    /// here, so the drawing still uses the lines wrapped by the last ResetCharacterSpeechMessage.
+    /// Swaps in new text while the portrait stays in place. _speechTextLines is rewrapped here
+    /// with the same width and font as ResetCharacterSpeechMessage uses.
     /// </summary>
     public static void ContinueCharacterSpeechMessage(string speechText)
     {
         _speechText = speechText;
+        int imageWidth = (_poseNum == 0) ? _unitTypeToSpeak.LeftSideOfSpeechForPose1 : _unitTypeToSpeak.LeftSideOfSpeechForPose2;
+        string textWithStuffReplaced = speechText.Replace("[Leader]", UserProfile.CurrentUserProfile.Name).Replace("\\n", Environment.NewLine);
+        _speechTextLines = Global.BitmapFontHandler["GeneralBoldFont"].GetFullWordArrayThatFitsInArea(textWithStuffReplaced, 600 - (imageWidth + 20));
         _slidePhaseComplete = true;
         GameInProgress.ThisGame.StillInLastClick = true;
 
