@@ -674,7 +674,11 @@ public class ChatLobby
         // handle all recieved user inputs
         while (ActionQueue.Count > 0 && !LobbyActionQueueEvent.WaitingOnCurrentEventToProcess)
         {
-            LobbyActionQueueEvent ev = (LobbyActionQueueEvent)ActionQueue.Dequeue();
+            LobbyActionQueueEvent ev;
+            lock (ActionQueue)
+            {
+                ev = (LobbyActionQueueEvent)ActionQueue.Dequeue();
+            }
             key = ev.Key;
             state = ev.State;
 
@@ -1388,9 +1392,9 @@ public class ChatLobby
     {
         if (!InternetGameSettings.IgnoreLobbyEvents)
         {
-            _showingPopup = true;
             this._uiPopup = new UIInfoPopup(new Size(300, 200), "You were disconnected from the server.", "PopupTemplate", new Size(40, 40));
             ((UIInfoPopup)_uiPopup).OnDismiss += new UIInfoPopup.DismissEventHandler(this._popupDismissal);
+            _showingPopup = true;
         }
     }
     /// <summary>
