@@ -134,12 +134,12 @@ public class ConnectScreen
 		if((int)e.Message.ResultCode != 0)
 		{
 			_connected = false;
-			_showingPopup = true;
 			_connectionPopup = new UIInfoPopup(new Size(300,200), 
 				"Unable to connect to the server for some reason.  This most likely means the server is down, or your Internet connection isn't working properly.", 
 				"PopupTemplate", 
 				new Size(40, 40));
 			_connectionPopup.OnDismiss += new UIInfoPopup.DismissEventHandler(_popupDismissal);
+			_showingPopup = true;
 
 		}
 		else
@@ -338,7 +338,7 @@ public class ConnectScreen
         QPTimer	FPS_timer = new QPTimer();
 
        	FPS_timer.Start(QPTimer.Counter);
-        while(_waitingForResponse && _inLoop)
+        while((_waitingForResponse || _returnServerConnectResult != ServerConnectResult.ExitApplication) && _inLoop)
         {
             //frame-lock
             FPS_timer.Record();
@@ -350,7 +350,7 @@ public class ConnectScreen
 
             //Now sit in a loop while waiting for a response.  If the server doesn't respond
             //within the timeout time, show an error popup
-            if(_showingPopup == false && (System.DateTime.Now > start_time || _returnServerConnectResult == ServerConnectResult.LoginComplete))
+            if(_showingPopup == false && (System.DateTime.Now > start_time || _returnServerConnectResult != ServerConnectResult.None))
             {
                 if(_returnServerConnectResult == ServerConnectResult.LoginComplete)
                 {
