@@ -103,13 +103,25 @@ public class FontHandler
         string text = GetStringThatFitsInArea(graphics, fullText, font, widthOfTargetArea, anchorLeftSide);
         if (fullText != text)
         {
-            // For a right-anchored fit, the leading partial word is not removed. Only the text
-            // after the last space is cut.
-            text = text.TrimStart(new char[] { ' ' });
-            int LastSpace = text.LastIndexOf(" ");
-            if (LastSpace > -1)
+            // For a left-anchored fit, the text after the last space is cut. For a right-anchored
+            // fit, the text before the first space is cut.
+            if (anchorLeftSide)
             {
-                text = text.Substring(0, LastSpace);
+                text = text.TrimStart(new char[] { ' ' });
+                int LastSpace = text.LastIndexOf(" ");
+                if (LastSpace > -1)
+                {
+                    text = text.Substring(0, LastSpace);
+                }
+            }
+            else
+            {
+                text = text.TrimEnd(new char[] { ' ' });
+                int FirstSpace = text.IndexOf(" ");
+                if (FirstSpace > -1)
+                {
+                    text = text.Substring(FirstSpace + 1);
+                }
             }
         }
         return text;
