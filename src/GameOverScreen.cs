@@ -97,9 +97,12 @@ public class GameOverScreen
             string resultCode = e.Message.ResultCode.ToString();
             string message = e.Message.TerminateData.ToString();
             PacketSender.IsDisconnected = true;
-            // Enqueued without taking the ActionQueue lock that DataRecieve and the dequeue loop
+            // Enqueued under the same ActionQueue lock that DataRecieve and the dequeue loop
             // both hold.
-            ActionQueue.Enqueue(new GameOverScreenActionQueueEvent("SERVERDISCONNECT", "SERVERDISCONNECT:" + resultCode + "|" + message));
+            lock (ActionQueue)
+            {
+                ActionQueue.Enqueue(new GameOverScreenActionQueueEvent("SERVERDISCONNECT", "SERVERDISCONNECT:" + resultCode + "|" + message));
+            }
         }
 
         public static bool WaitingOnCurrentEventToProcess
@@ -455,7 +458,7 @@ public class GameOverScreen
         // Both players must have asked, and only the winner's client sends the initiation, so the
         // server receives it once.
         if ((_localPlayerWantsRematch) && (_remotePlayerWantsRematch) &&
-            (InternetGameSettings.Username == _gameOverInfo.WinningPlayer.Name))
+            (InternetGameSettings.Username == ((_gameOverInfo.WinningPlayer != null) ? _gameOverInfo.WinningPlayer : _gameOverInfo.Players[1]).Name))
         {
             ((UITextarea)_UIControls["Historybox"]).AddMessage("*** Rematch initiated -- letting server know ***", Color.Gold);
             InternetGameSettings.SendRematchInitiationMessage();
