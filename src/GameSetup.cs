@@ -300,6 +300,7 @@ public class GameSetup
 
     private int _startGameHandshakeID = 0;
     private int _recievedStartGameHandshakeID = -1;
+    private bool _packagedChallengerGoingFirst = true;
 
     private bool _showingPopup = false;
     
@@ -1433,7 +1434,7 @@ public class GameSetup
                 if (key == "BeginGameChallengee")
                 {
                     string gameSetupString = _packageUnratedGameSetupString();
-                    bool challengerGoingFirst = _isChallengerGoingFirst();
+                    bool challengerGoingFirst = _packagedChallengerGoingFirst;
                     NetworkPacket newPacket = new NetworkPacket();
                     newPacket.Write(GameMessageType.BeginGame);
                     newPacket.Write(gameSetupString);
@@ -1722,10 +1723,10 @@ public class GameSetup
             secondPlayerRaceName = Race.ChooseRandomRaceNotInList(new Race[] { (Race)Race.Races[Race.GetRaceFromName(firstPlayerRaceName).ID] }, p2HasDemo).Name;
         }
 
-        // _isChallengerGoingFirst is called again here, after it was already called in the
-        // BeginGameChallengee handler. If both preferences match, this is a fresh coin flip, and
-        // it is the one whose result goes into the string.
+        // If both preferences match, this is a coin flip. Its result is kept so the BeginGame
+        // packet's first-mover flag matches the order written into the string.
         challengerGoingFirst = _isChallengerGoingFirst();
+        _packagedChallengerGoingFirst = challengerGoingFirst;
         if (challengerGoingFirst)
         {
             player = "TopPlayer";
@@ -2467,19 +2468,28 @@ public class GameSetup
             case GameMessageType.SendStateString:
                 keyToAdd = packet.ReadString();
                 stateToAdd = packet.ReadString();
-                // This enqueue takes no lock, while _processDirectPlayEvents locks the queue while
-                // it drains.
-                GameStateQueueEvent.EventQueue.Enqueue(new GameStateQueueEvent(keyToAdd, stateToAdd));
+                // Each enqueue takes the same lock that _processDirectPlayEvents holds while it
+                // drains.
+                lock (GameStateQueueEvent.EventQueue)
+                {
+                    GameStateQueueEvent.EventQueue.Enqueue(new GameStateQueueEvent(keyToAdd, stateToAdd));
+                }
                 InternetGameSettings.NetworkMessageHistory.AddMessageToHistory("***RECEIVED -- SETUP: RECIEVED STATE STRING: " + stateToAdd);
                 break;
             case GameMessageType.BeginGame:
                 string gameSetupString = packet.ReadString();
-                GameStateQueueEvent.EventQueue.Enqueue(new GameStateQueueEvent("BeginGame", gameSetupString));
+                lock (GameStateQueueEvent.EventQueue)
+                {
+                    GameStateQueueEvent.EventQueue.Enqueue(new GameStateQueueEvent("BeginGame", gameSetupString));
+                }
                 InternetGameSettings.NetworkMessageHistory.AddMessageToHistory("***RECEIVED -- SETUP: BEGINGAME");
                 break;
             case GameMessageType.PlayerLoggedOff:
                 string loggedOffUser = packet.ReadString();
-                GameStateQueueEvent.EventQueue.Enqueue(new GameStateQueueEvent("PlayerLoggedOff", loggedOffUser));
+                lock (GameStateQueueEvent.EventQueue)
+                {
+                    GameStateQueueEvent.EventQueue.Enqueue(new GameStateQueueEvent("PlayerLoggedOff", loggedOffUser));
+                }
                 InternetGameSettings.NetworkMessageHistory.AddMessageToHistory("***RECEIVED -- SETUP: USERLOGOFF: " + loggedOffUser);
                 break;
             case GameMessageType.GameOver:
@@ -2494,7 +2504,10 @@ public class GameSetup
 
                 string winnerRatingChangeString = e.Message.ReceiveData.ReadString();
                 string loserRatingChangeString = e.Message.ReceiveData.ReadString();
-                GameStateQueueEvent.EventQueue.Enqueue(new GameStateQueueEvent("GameOver", tempStateToAdd));
+                lock (GameStateQueueEvent.EventQueue)
+                {
+                    GameStateQueueEvent.EventQueue.Enqueue(new GameStateQueueEvent("GameOver", tempStateToAdd));
+                }
                 break;
         }
         // The packet is still passed on to LoginHander before it is disposed, so handlers must not
