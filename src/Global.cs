@@ -632,7 +632,7 @@ public class Global
             mainPath = mainPath.Substring(0, mainPath.Length - 1);
         }
         // A leading "*" switches to suffix matching, so "*.anim" matches any key ending in
-        // ".anim". Any other pattern must equal the whole file name after a "/".
+        // ".anim". Any other pattern must equal the whole file name after a "\".
         if (filePattern.StartsWith("*"))
         {
             allFilesMatched = true;
@@ -657,7 +657,7 @@ public class Global
                 }
                 else
                 {
-                    isMatch = filePath.EndsWith("/" + filePattern);
+                    isMatch = filePath.EndsWith("\\" + filePattern);
                 }
                 if (isMatch)
                 {
