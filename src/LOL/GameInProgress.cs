@@ -36,19 +36,22 @@ namespace LOL
 					aiResponseEvents = new Queue();
 				}
 
-				while (aiResponseEvents.Count > 0)
+				lock (GameActionQueueEvent.ActionQueue)
 				{
-					GameActionQueueEvent.ActionQueue.Enqueue(aiResponseEvents.Dequeue());
-
-					if (aiResponseEvents.Count > 0 && !UserProfile.CurrentUserProfile.ShowBattleAnimations)
+					while (aiResponseEvents.Count > 0)
 					{
-						GameActionQueueEvent.ActionQueue.Enqueue(new GameActionQueueEvent("AIACTIONDELAY", "AIACTIONDELAY", ""));
+						GameActionQueueEvent.ActionQueue.Enqueue(aiResponseEvents.Dequeue());
+
+						if (aiResponseEvents.Count > 0 && !UserProfile.CurrentUserProfile.ShowBattleAnimations)
+						{
+							GameActionQueueEvent.ActionQueue.Enqueue(new GameActionQueueEvent("AIACTIONDELAY", "AIACTIONDELAY", ""));
+						}
 					}
+
+					GameActionQueueEvent.ActionQueue.Enqueue(new GameActionQueueEvent("ENDTURN", "ENDTURN", ""));
+
+					GameActionQueueEvent.ActionQueue.Enqueue(new GameActionQueueEvent("AIDONE", "AIDONE", ""));
 				}
-
-				GameActionQueueEvent.ActionQueue.Enqueue(new GameActionQueueEvent("ENDTURN", "ENDTURN", ""));
-
-				GameActionQueueEvent.ActionQueue.Enqueue(new GameActionQueueEvent("AIDONE", "AIDONE", ""));
 
 				ThisGame._isAIThinking = false;
 			}
@@ -1343,9 +1346,9 @@ namespace LOL
 		{
 			bool unitDataChanged = false;
 
-			for (int i = 0; i < gameMapTerrainSquares.GetUpperBound(0); i++)
+			for (int i = 0; i <= gameMapTerrainSquares.GetUpperBound(0); i++)
 			{
-				for (int j = 0; j < gameMapTerrainSquares.GetUpperBound(1); j++)
+				for (int j = 0; j <= gameMapTerrainSquares.GetUpperBound(1); j++)
 				{
 					// Add unit generators that should be added
 					if (gameMapTerrainSquares[i, j].TerrainType.TerrainHasAbilityComponent("UnitGenerator"))
@@ -1361,9 +1364,9 @@ namespace LOL
 							{
 								int numberOfUnitsOfTypeOnMap = 0;
 
-								for (int k = 0; k < gameMapUnits.GetUpperBound(0); k++)
+								for (int k = 0; k <= gameMapUnits.GetUpperBound(0); k++)
 								{
-									for (int l = 0; l < gameMapUnits.GetUpperBound(1); l++)
+									for (int l = 0; l <= gameMapUnits.GetUpperBound(1); l++)
 									{
 										if (gameMapUnits[k, l] != null && gameMapUnits[k, l].UnitType.Name == unitTypeToCreate)
 										{
@@ -1416,7 +1419,7 @@ namespace LOL
 						{
 							abilities.Enqueue(currentAbility);
 						}
-						break;
+						continue;
 					}
 
 					if ((unitToUse.PlayerNum == unitToTarget.PlayerNum && currentAbility.TargetsAllies) ||
@@ -1432,6 +1435,7 @@ namespace LOL
 									if (unitMovementMap[xTarget + jPlus, yTarget - (j - jPlus)])
 									{
 										abilities.Enqueue(currentAbility);
+										isFound = true;
 										break;
 									}
 								}
@@ -1441,6 +1445,7 @@ namespace LOL
 									if (unitMovementMap[xTarget + (j - jPlus), yTarget + jPlus])
 									{
 										abilities.Enqueue(currentAbility);
+										isFound = true;
 										break;
 									}
 								}
@@ -1450,6 +1455,7 @@ namespace LOL
 									if (unitMovementMap[xTarget - jPlus, yTarget + (j - jPlus)])
 									{
 										abilities.Enqueue(currentAbility);
+										isFound = true;
 										break;
 									}
 								}
@@ -1459,6 +1465,7 @@ namespace LOL
 									if (unitMovementMap[xTarget - (j - jPlus), yTarget - jPlus])
 									{
 										abilities.Enqueue(currentAbility);
+										isFound = true;
 										break;
 									}
 								}
