@@ -73,7 +73,7 @@ namespace LOL.RenderEngine
             // These must come after the movement maps, which they take as input.
             _actionsToAffectUnitByOnlyLegalMoves        = new ActionsToAffectUnitMap(gameMapTerrainSquares, gameMapUnits, _allUnitsLegalMovementMap,playerToComputeFor);
             _actionsToAffectUnitByAllPossibleMoves = new ActionsToAffectUnitMap(gameMapTerrainSquares, gameMapUnits, _allUnitsPossibleMovementMap,playerToComputeFor);
-            _actionsThatUnitCanCommitByOnlyLegalMoves   = new ActionsThatUnitCanCommitMap(gameMapTerrainSquares, gameMapUnits, _allUnitsPossibleMovementMap,playerToComputeFor);
+            _actionsThatUnitCanCommitByOnlyLegalMoves   = new ActionsThatUnitCanCommitMap(gameMapTerrainSquares, gameMapUnits, _allUnitsLegalMovementMap,playerToComputeFor);
 
             // Need to sleep so the queue won't still be in the "alive" state after all of the UnitMovementMatrix instantiations
             System.Threading.Thread.Sleep(1);
