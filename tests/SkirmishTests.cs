@@ -36,7 +36,8 @@ public class SkirmishTests
         user.Steps.Enqueue(() => true);             // the screen starts with the button up
         user.Steps.Enqueue(user.Click(195, 71));    // top race: Random -> Human
         user.Steps.Enqueue(user.Click(40, 156));    // top player moves 1st
-        user.Steps.Enqueue(user.Click(775, 190));   // map: Random -> Riverside
+        user.Steps.Enqueue(user.Click(775, 190));   // map: Random -> Open Field
+        user.Steps.Enqueue(user.Click(775, 190));   // map: Open Field -> Riverside
         user.Steps.Enqueue(user.Click(70, 530));    // Player vs Computer AI
         user.Steps.Enqueue(user.Click(700, 523));   // Start
         GameSetup.GameSetupInfo setup = GameSetup.ShowNewSkirmishSetupScreen(user.Mouse, user.Keyboard, TestGame.ModInfo, null);

@@ -110,6 +110,7 @@ namespace LOL.RenderEngine
 
             Race.InitializeRaces();
             UnitType.InitializeUnitTypes();
+            _loadMapsForMod();
 
             // Campaigns load last, after races and unit types exist.
             _loadCampaignsForMod();
@@ -200,6 +201,8 @@ namespace LOL.RenderEngine
             {
                 DirectoryInfo searchFolder = new DirectoryInfo(Global.MainPathToContent + "Data\\Maps");
                 fileList = searchFolder.GetFiles("*.xml");
+                // In name order, as Windows lists them.
+                Array.Sort(fileList, (a, b) => string.CompareOrdinal(a.Name, b.Name));
             }
             else
             {
@@ -209,7 +212,8 @@ namespace LOL.RenderEngine
             MapInfo[] maps = new MapInfo[numMaps];
             for (int index = 0; index <= maps.GetUpperBound(0); index++)
             {
-                maps[index] = new MapInfo(fileList[index].FullName,false);
+                // Built like the skirmish entries, so a map's Filename has the same form either way.
+                maps[index] = new MapInfo(Global.MainPathToContent + "Data\\Maps\\" + fileList[index].Name,false);
             }
             _maps = maps;
         }
