@@ -434,6 +434,10 @@ public class LOLMainMenu
                 }
                 _chatLobby = null;
             }
+            else if (_currentMenuAction == MenuResults.RejoinSILobby)
+            {
+                _currentMenuAction = MenuResults.MainMenu;
+            }
 
 
         }
