@@ -94,9 +94,9 @@ public class MusicPlayer
     public bool IsPlaying
     {
         get { return !_bDone; }
-        // The value is stored in the done flag unchanged, so assigning true marks playback as
-        // finished.
-        set { _bDone = value; }
+        // The value is stored inverted in the done flag, so assigning true marks playback as
+        // playing.
+        set { _bDone = !value; }
     }
 
     public SecondaryBuffer Buffer
@@ -194,7 +194,7 @@ public class MusicPlayer
             DelayStart = 0;
             DelayFade = fade;
             // Resets any start delay, keeping the fade length and its sign.
-            _isEndOfFade = true;
+            _isEndOfFade = false;
         }
     }
     public bool Open(Device device, String filename, bool delayRead)
@@ -403,7 +403,9 @@ public class MusicPlayer
                     if (i > 0)
                     {
                         bytesread = i;
-                        _buffer.Write(pln, buf, LockFlag.None);
+                        byte[] chunk = new byte[i];
+                        Array.Copy(buf, chunk, i);
+                        _buffer.Write(pln, chunk, LockFlag.None);
                         pln += i;
                     }
                 }
@@ -491,7 +493,7 @@ public class MusicPlayer
             }
             else // Ogg
             {
-                _buffer.Play(0, BufferPlayFlags.Default);
+                _buffer.Play(0, _bLoop ? BufferPlayFlags.Looping : BufferPlayFlags.Default);
                 if (IsPlaying)
                 {
                     // The decoded (.pcm) path runs its refill loop on a separate thread. The
