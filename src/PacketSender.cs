@@ -237,7 +237,14 @@ public class PacketSender
             return;
         }
         NetworkPacket packet = msg.BuildPacketToSend(true);
-        GameClient.Send(packet, 0, SendFlags.Guaranteed | SendFlags.NoLoopback);
+        try
+        {
+            GameClient.Send(packet, 0, SendFlags.Guaranteed | SendFlags.NoLoopback);
+        }
+        catch
+        {
+            InternetGameSettings.NetworkMessageHistory.AddMessageToHistory("***ERROR*** -- the following message failed, presumably because we were already disconnected.");
+        }
         packet.Dispose();
         InternetGameSettings.NetworkMessageHistory.AddMessageToHistory("***SENT CATCHUP -- INGAME  #" + msg.SentGameMessageNumber + ": " + msg.GameMessageType);
         EchoDevSystemMessageToChat("Resending Message for catchup (#" + _catchupPacketSendingNum + " )");
