@@ -250,14 +250,15 @@ public class SI_BitmapFont
         }
     }
     /// <summary>
-    /// Splits the text into rows that fit the width. If a single row ever came back empty, the loop
-    /// would never advance, so each row must fit at least one char.
+    /// Splits the text into rows that fit the width. If a row fits nothing and the text does not
+    /// advance, the rest of the text is dropped.
     /// </summary>
     public object[] GetFullWordArrayThatFitsInArea(string fullText, int widthOfTargetArea)
     {
         Queue myQ = new Queue();
         while (fullText != "")
         {
+            int lengthBefore = fullText.Length;
             string singleRow = this.GetStringThatFitsInWidth(fullText, widthOfTargetArea, true, true);
             fullText = fullText.Substring(singleRow.Length, fullText.Length - singleRow.Length);
             fullText = fullText.TrimStart(new char[] { ' ' });
@@ -271,6 +272,11 @@ public class SI_BitmapFont
                 {
                     fullText = fullText.Substring(2);
                 }
+            }
+
+            if (fullText.Length == lengthBefore)
+            {
+                break;
             }
 
             myQ.Enqueue(singleRow);
