@@ -236,7 +236,7 @@ public class SI_PathFind
                     int testCost = _cost[nextX, nextY];
 
                     // The start has cost 0, so it is matched by its position instead of by cost.
-                    if ((testCost > 0 && testCost < cost0) || (nextX == _x0 && nextY == _y0))
+                    if ((testCost > 0 && testCost < cost0) || (cost0 > 0 && nextX == _x0 && nextY == _y0))
                     {
                         cost0 = testCost;
                         moveX = nextX;
