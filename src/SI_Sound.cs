@@ -442,6 +442,8 @@ public class SI_Sound
 
         StopPlaylist(0);
 
+        _nextTrack = null;
+
         // StartNextTrack increments before reading, so -1 makes the first track played index 0.
         MusicPlayer.CurrentPlaylistIndex = -1;
 
@@ -517,12 +519,12 @@ public class SI_Sound
 
             // -1 for position or volume leaves that setting unchanged. Both are applied even if
             // the sound then stays muted because its group is off.
-            if (bytePosition != -1)
+            if (s != null && bytePosition != -1)
             {
                 s.SetCurrentPosition(bytePosition);
             }
 
-            if (volume != -1)
+            if (s != null && volume != -1)
             {
                 // DirectSound volume is in hundredths of a decibel: 0 is full volume and negative
                 // values attenuate.
@@ -561,17 +563,17 @@ public class SI_Sound
         {
             Microsoft.DirectX.DirectSound.SecondaryBuffer s = buffer.Buffer;
 
-            if (bytePosition != -1)
+            if (s != null && bytePosition != -1)
             {
                 s.SetCurrentPosition(bytePosition);
             }
 
-            if (frequency != -1)
+            if (s != null && frequency != -1)
             {
                 s.Frequency = frequency;
             }
 
-            if (volume != -1)
+            if (s != null && volume != -1)
             {
                 s.Volume = volume;
             }
