@@ -517,7 +517,7 @@ public class SavedGameState
         // index.
         if (lineList.Length > 7)
         {
-            _players[i].TimePlayedMilliseconds = Convert.ToDouble(lineList[7]);
+            _players[i].TimePlayedMilliseconds = Convert.ToDouble(lineList[7], Global.NumFormatInfo);
             if (lineList.Length > 8) _players[i].PlayerType = Convert.ToInt32(lineList[8]);
         }
         else if (lineList.Length != 7)
@@ -812,7 +812,7 @@ public class SavedGameState
                 _addRace(player.Race).ToString() + _delimWord +
                 player.Money.ToString() + _delimWord +
                 player.TeamColorIndex.ToString() + _delimWord +
-                player.TimePlayedMilliseconds.ToString() + _delimWord +
+                player.TimePlayedMilliseconds.ToString(Global.NumFormatInfo) + _delimWord +
                 player.PlayerType.ToString();
         }
         return line;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using LOL;
@@ -39,30 +40,42 @@ public class SaveGameTests
         return parts;
     }
 
-    [Fact]
-    public void ASavedSkirmishLoadsBackWithTheSameMapUnitsPlayersAndTurn()
+    // The second culture is a player's regional settings that write 1234,5 for 1234.5.
+    [Theory]
+    [InlineData("en-US")]
+    [InlineData("de-DE")]
+    public void ASavedSkirmishLoadsBackWithTheSameMapUnitsPlayersAndTurn(string culture)
     {
-        GameInProgress game = TestGame.StartSkirmish("Riverside", "Human", "Orc", true, true);
-        TestGame.Hands user = TestGame.User;
-        List<string> saved = null;
-        TestGame.Play(game, "",
-            () => TestGame.Idle(game),
-            user.ClickCell(1, 1), user.ClickCell(1, 1), user.Click(290, 146),   // buy a Soldier
-            () => TestGame.Idle(game),
-            user.Click(699, 580),   // End Turn: the computer plays its turn
-            () => TestGame.Idle(game),
-            user.Click(653, 16),    // Save
-            user.Click(400, 122), user.Key(Keys.S), user.Key(Keys.V), user.Key(Keys.Enter),
-            () => { saved = Snapshot(game); return true; });
+        CultureInfo before = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo(culture);
+        try
+        {
+            GameInProgress game = TestGame.StartSkirmish("Riverside", "Human", "Orc", true, true);
+            TestGame.Hands user = TestGame.User;
+            List<string> saved = null;
+            TestGame.Play(game, "",
+                () => TestGame.Idle(game),
+                user.ClickCell(1, 1), user.ClickCell(1, 1), user.Click(290, 146),   // buy a Soldier
+                () => TestGame.Idle(game),
+                user.Click(699, 580),   // End Turn: the computer plays its turn
+                () => TestGame.Idle(game),
+                user.Click(653, 16),    // Save
+                user.Click(400, 122), user.Key(Keys.S), user.Key(Keys.V), user.Key(Keys.Enter),
+                () => { saved = Snapshot(game); return true; });
 
-        string state = SavedGameState.LoadGameFromFile(Global.PathToSkirmishSaves + "sv.sav").GetGameState();
-        GameInProgress loaded = new GameInProgress(GameInProgress.GetGameSetupInfo(TestGame.ModInfo, state), user.Mouse, user.Keyboard, TestGame.Form, TestGame.Menu, TestGame.ModInfo, null, null, null);
-        List<string> resumed = null;
-        TestGame.Play(loaded, state, () => { resumed = Snapshot(loaded); return true; });
+            string state = SavedGameState.LoadGameFromFile(Global.PathToSkirmishSaves + "sv.sav").GetGameState();
+            GameInProgress loaded = new GameInProgress(GameInProgress.GetGameSetupInfo(TestGame.ModInfo, state), user.Mouse, user.Keyboard, TestGame.Form, TestGame.Menu, TestGame.ModInfo, null, null, null);
+            List<string> resumed = null;
+            TestGame.Play(loaded, state, () => { resumed = Snapshot(loaded); return true; });
 
-        Assert.Equal("2 1", saved[1]);
-        Assert.Contains("1,1 Soldier 1 10 False", saved);
-        Assert.Equal(saved, resumed);
+            Assert.Equal("2 1", saved[1]);
+            Assert.Contains("1,1 Soldier 1 10 False", saved);
+            Assert.Equal(saved, resumed);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = before;
+        }
     }
 
     // One click on an open popup, seen pressed by one read of the mouse and released by the next.
