@@ -220,7 +220,7 @@ public class UIStatGraph : UIControl
             {
                 // DataPoints is read at index x from 1 to NumTurns, so each array needs NumTurns +
                 // 1 entries; index 0 is never plotted.
-                distanceFromBottom = (int)(_gridHeight * ((float)_dataLines[x2].DataPoints[x] / (float)_maxYValue));
+                distanceFromBottom = _maxYValue == 0 ? 0 : (int)(_gridHeight * ((float)_dataLines[x2].DataPoints[x] / (float)_maxYValue));
                 if (x > 1)
                 {
                     spaceBetweenPointsWidth = (int)((_gridWidth - (XBUFFER * 2)) * ((float)(x - 1) / (float)(_gameOverInfo.Game.GameStats.NumTurns - 1)));
