@@ -109,8 +109,8 @@ namespace System.Drawing
 
         private PresentParameters _createPresentParams(int width, int height, bool fullscreen, bool multisample)
         {
-            // This method overwrites both stored parameter sets, so calling GetPresentParams also
-            // changes what later resets and mode switches use.
+            // This method overwrites both stored parameter sets. GetPresentParams restores them
+            // afterwards, so later resets and mode switches keep the originals.
             _presentParamsWindowed = new PresentParameters();
             _presentParamsFullscreen = new PresentParameters();
 
@@ -713,7 +713,14 @@ namespace System.Drawing
         /// <nickname>GetPresentParams(width, height, fullscreen, multisample)</nickname>
         public PresentParameters GetPresentParams(int width, int height, bool fullscreen, bool multisample)
         {
-            return _createPresentParams(width, height, fullscreen, multisample);
+            PresentParameters savedWindowed = _presentParamsWindowed;
+            PresentParameters savedFullscreen = _presentParamsFullscreen;
+            bool savedWindowedByChoice = _isWindowedByChoice;
+            PresentParameters result = _createPresentParams(width, height, fullscreen, multisample);
+            _presentParamsWindowed = savedWindowed;
+            _presentParamsFullscreen = savedFullscreen;
+            _isWindowedByChoice = savedWindowedByChoice;
+            return result;
         }
 
         /// <summary>
@@ -1313,9 +1320,9 @@ namespace System.Drawing
             _device.Lights[index].Attenuation1 = att1;
             _device.Lights[index].Attenuation2 = att2;
             _device.Lights[index].Range = range;
-            // Direct3D takes cone angles in radians. Values passed here are used as given.
-            _device.Lights[index].InnerConeAngle = inner;
-            _device.Lights[index].OuterConeAngle = outer;
+            // Direct3D takes cone angles in radians. Values passed here are converted from degrees.
+            _device.Lights[index].InnerConeAngle = (float)(inner * Math.PI / 180.0);
+            _device.Lights[index].OuterConeAngle = (float)(outer * Math.PI / 180.0);
             _device.Lights[index].Falloff = falloff;
         }
         /// <summary>
@@ -1981,6 +1988,7 @@ namespace System.Drawing
             int _screenH = _backBuffer.Description.Height;
             // The whole visible back buffer is saved in _clipBoard before clearing, so BufferEnd
             // can put the screen back.
+            if (_clipBoard != null) _clipBoard.Dispose();
             _clipBoard = _bufferCopy(SI_Sprite.GetRectangle(_screenW, _screenH));
             _clearScene(bgColor);
             _clipName = bufferName;
@@ -2077,6 +2085,7 @@ namespace System.Drawing
             {
                 // Only the affected area is saved and then filled with Transparent2. Drawing that
                 // follows lands on a transparent background, which BufferEndFast copies out.
+                if (_clipBoard != null) _clipBoard.Dispose();
                 _clipBoard = _bufferCopy(drawArea);
                 _device.ColorFill(_backBuffer, drawArea, Transparent2);
                 _clipArea = drawArea;
@@ -2841,7 +2850,7 @@ namespace System.Drawing
             // box.
             if (drawstate >= 0)
             {
-                DrawBox(x, y, lineSizeW, lineSizeH, valueColor); // Draw Value
+                DrawBox(x, y, (w < h) ? w : lineSizeW, (w < h) ? linePartVal : lineSizeH, valueColor); // Draw Value
             }
             if (drawstate <= 0)
             {
@@ -3760,6 +3769,7 @@ namespace System.Drawing
 
                 // Create Sprite from Texture and Dispose
                 SI_Sprite sprite = new SI_Sprite(_device, bufferTexture);
+                SpriteDispose(bufferName);
                 _setSprite(bufferName, sprite);
                 bufferTexture.Dispose();
             }
@@ -3839,6 +3849,7 @@ namespace System.Drawing
                 Surface bufferTexture = _bufferCopy(copyArea, Transparent2);
 
                 // Create Sprite from Texture and Dispose
+                SpriteDispose(_clipName);
                 _setSprite(_clipName, new SI_Sprite(_device, bufferTexture));
                 bufferTexture.Dispose();
 
