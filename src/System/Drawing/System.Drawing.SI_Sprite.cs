@@ -210,9 +210,9 @@ namespace System.Drawing
             // up in A8R8G8B8 when 32-bit colour is requested.
             if (is32BitColor) { _colorFormat = Format.A8R8G8B8; }
 
-            // Chunking happens only when both sides exceed 256; a 1000x200 image stays one
-            // texture, rounded up to 1024x256.
-            if (w > 256 && h > 256)
+            // Chunking happens when either side exceeds 256; a 1000x200 image becomes four
+            // chunks in one row.
+            if (w > 256 || h > 256)
             {
                 _textureChunks = CreateChunks(device, srcSurface);
             }
