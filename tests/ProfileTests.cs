@@ -98,6 +98,13 @@ public class ProfileTests
             form.Type(popup, Keys.Return);
             form.Type(popup, Keys.Escape);
             Assert.Equal("", given);
+
+            // The first run's popup has no Cancel: Escape leaves it up.
+            UIEnterNamePopup firstRun = new UIEnterNamePopup(false, "PopupTemplate", new Size(40, 40));
+            string first = null;
+            firstRun.OnDismiss += name => first = name;
+            form.Type(firstRun, Keys.Escape);
+            Assert.Null(first);
         }
     }
 

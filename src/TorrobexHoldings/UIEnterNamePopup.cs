@@ -50,6 +50,8 @@ namespace TorrobexHoldings
 		/// </summary>
 		protected UIInfoPopup _infoPopup = null;
 
+		private bool _canCancel;
+
 
 		/// <summary>
 		/// Constructor using some border info
@@ -59,6 +61,7 @@ namespace TorrobexHoldings
 		/// <param name="frameSize"></param>
 		public UIEnterNamePopup(bool canCancel, string borderSpriteName, Size frameSize) 
 		{
+			_canCancel = canCancel;
 			_width = 350;
 			_height = 225;
 
@@ -168,7 +171,7 @@ namespace TorrobexHoldings
                             {
                                 _raiseOnDismiss();
                             }
-                            else if (data.Offset == 1) //user hit escape
+                            else if (data.Offset == 1 && _canCancel) //user hit escape
 							    _raiseCancel();
 						}
 					}
