@@ -83,12 +83,11 @@ public class UICampaignListbox : UIControl, IVertScrollable
 		Global.DrawingWrapper.DrawBox(_xLocation + 1, _yLocation + 1, _boxWidth - 2, _boxHeight - 2, _backgroundColor);
 		int locy = 0;
 		int _textVertIndent = 5;
-		// Draws no more rows than there are items, so a short list stops early; the index is still
-		// offset by _topDisplayedItem, so scrolling near the end relies on that offset staying in
-		// range.
+		// Draws no more rows than there are items from _topDisplayedItem onward, so a short or
+		// scrolled list stops early.
 		int _numItemsToDraw = _numLinesToShowAtOnce;
-		if (_numItemsToDraw > _listItems.Count)
-			_numItemsToDraw = _listItems.Count;
+		if (_numItemsToDraw > _listItems.Count - _topDisplayedItem)
+			_numItemsToDraw = _listItems.Count - _topDisplayedItem;
 		lock (_listItems)
 			for (int i = 0; i < _numItemsToDraw; i++)
 			{
@@ -125,17 +124,17 @@ public class UICampaignListbox : UIControl, IVertScrollable
 		lock (this)
 		{
 			//check if an item was clicked on
-			if (mouse.LeftButtonJustPressed &&
+			if (mouse.LeftButtonJustPressed && !isUnderPopup &&
 				(mouse.Location.X > _xLocation) &&
 				(mouse.Location.X <= _xLocation + _listItemWidth + 1) &&
 				(mouse.Location.Y > _yLocation) &&
 				(mouse.Location.Y <= _yLocation + _boxHeight))
 			{
 				// Maps the click to a visible row, e.g. a click 60 pixels below the top lands on
-				// row 60 / 25 = 2; the bound check compares the row number, not the row plus
-				// _topDisplayedItem, against the count.
+				// row 60 / 25 = 2; the bound check compares the row plus _topDisplayedItem
+				// against the count.
 				int clickedItem = (mouse.Location.Y - _yLocation) / _listItemHeight;
-				if (clickedItem > _listItems.Count - 1)
+				if (_topDisplayedItem + clickedItem > _listItems.Count - 1)
 					return;
 				_selectedItem = _topDisplayedItem + clickedItem;
 				// The event is raised on every click, including a click on the row that is already
@@ -143,7 +142,7 @@ public class UICampaignListbox : UIControl, IVertScrollable
 				_raiseOnChange();
 			}
 
-			// Row clicks are handled even under a popup; only the scrollbar is skipped.
+			// Neither row clicks nor the scrollbar are handled under a popup.
 			if (!isUnderPopup)
 				//check scrollbar
 				_vertScrollbar.ProcessMouse(mouse, isUnderPopup);
