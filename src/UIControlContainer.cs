@@ -86,8 +86,9 @@ public class UIControlContainer {
 
 	/// <summary>
 	/// Moves focus to the focusable control with the next higher FocusOrder, wrapping round by
-	/// adding the highest order to those at or below the current one; e.g. orders 1,2,3 with 3
-	/// focused give 4,5,3, so order 1 is chosen. Nothing happens when no control is focused.
+	/// adding one more than the highest order to those at or below the current one; e.g. orders
+	/// 1,2,3 with 3 focused give 5,6,7, so order 1 is chosen. Nothing happens when no control is
+	/// focused.
 	/// </summary>
 	public void FocusNext() {
 		lock (this) {
@@ -119,7 +120,7 @@ public class UIControlContainer {
 			foreach (UIControl control in _uiControls.Values) {
 				if (control.CanHaveFocus) {
 					if (control.FocusOrder <= focusOrder) {
-						nextOrder = control.FocusOrder + maxOrder;
+						nextOrder = control.FocusOrder + maxOrder + 1;
 					} else {
 						nextOrder = control.FocusOrder;
 					}
@@ -140,9 +141,12 @@ public class UIControlContainer {
 
 	public void FocusItem(UIControl control) {
 		lock (this) {
-			// Throws if nothing has focus yet.
-			FocusedItem.Blur();
+			// Blurs the current item only if one has focus.
+			if (FocusedItem != null) {
+				FocusedItem.Blur();
+			}
 			_focusedItem = control;
+			_hasFocusedItem = true;
 			control.Focus();		
 		}
 	}
