@@ -123,9 +123,9 @@ public class UIFileListbox : UIControl, IVertScrollable
 				(mouse.Location.Y > _yLocation) &&
 				(mouse.Location.Y <= _yLocation + _boxHeight))
 			{
-				// A click 60 pixels down gives row 2; the range check ignores _topDisplayedItem.
+				// A click 60 pixels down gives row 2; the range check adds _topDisplayedItem.
 				int clickedItem = (mouse.Location.Y - _yLocation) / _listItemHeight;
-				if (clickedItem > _listItems.Count - 1)
+				if (_topDisplayedItem + clickedItem > _listItems.Count - 1)
 					return;
 				_selectedItem = _topDisplayedItem + clickedItem;
 				_raiseOnChange();
@@ -148,8 +148,8 @@ public class UIFileListbox : UIControl, IVertScrollable
 	}
 	public void ScrollDownOneItem()
 	{
-		// Lets the top row reach Count, one past the last index.
-		if (_topDisplayedItem < _listItems.Count) //this just means that as long as we're not at the last item we can keep increasing
+		// Lets the top row reach Count minus the visible rows, so the last page stays full.
+		if (_topDisplayedItem < _listItems.Count - _numLinesToShowAtOnce) //this just means that as long as we're not at the last item we can keep increasing
 			_topDisplayedItem += 1;
 	}
 	/// <summary>
