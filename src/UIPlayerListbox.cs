@@ -158,12 +158,12 @@ public class UIPlayerListbox : UIControl, IVertScrollable
 
         // Row i draws item i + _topDisplayedItem, so the top index plus the drawn rows must stay
         // within the list count or the cast indexes past the end.
-        int numLinesToDraw = _numLinesToShowAtOnce;
-        if (numLinesToDraw > _listPlayers.Count)
-            numLinesToDraw = _listPlayers.Count;
-
         lock (_listPlayers)
         {
+            int numLinesToDraw = _numLinesToShowAtOnce;
+            if (numLinesToDraw > _listPlayers.Count - _topDisplayedItem)
+                numLinesToDraw = _listPlayers.Count - _topDisplayedItem;
+
             for (int i = 0; i < numLinesToDraw; i++)
             {
                 yPosition = _yLocation + 1 + (i * _listItemHeight);
@@ -218,21 +218,21 @@ public class UIPlayerListbox : UIControl, IVertScrollable
 
     public override void ProcessMouse(DIMouse mouse, bool isUnderPopup)
     {
-        lock (this)
+        lock (_listPlayers)
         {
-            if (mouse.LeftButtonJustPressed && mouse.Location.X > _xLocation && mouse.Location.X <= _xLocation + 1 + _listItemWidth &&
+            if (mouse.LeftButtonJustPressed && !isUnderPopup && mouse.Location.X > _xLocation && mouse.Location.X <= _xLocation + 1 + _listItemWidth &&
                 mouse.Location.Y > _yLocation && mouse.Location.Y <= _yLocation + _boxHeight)
             {
                 // Row under the cursor, relative to the first visible row; the check below
-                // compares it against the total count, not the visible range.
+                // compares it plus the scroll offset against the total count.
                 int whichListItem = (mouse.Location.Y - _yLocation) / _listItemHeight;
-                if (whichListItem > _listPlayers.Count - 1)
+                if (_topDisplayedItem + whichListItem > _listPlayers.Count - 1)
                     return;
                 // Converts the visible row into a list index by adding the scroll offset.
                 _selectedItem = _topDisplayedItem + whichListItem;
                 _raiseOnChange();
             }
-            // Rows still react while a popup is open; only the scrollbar is skipped.
+            // Neither row clicks nor the scrollbar are handled under a popup.
             if (!isUnderPopup)
                 _vertScrollbar.ProcessMouse(mouse, isUnderPopup);
         }
@@ -291,8 +291,9 @@ public class UIPlayerListbox : UIControl, IVertScrollable
                     tempListPlayers.Add(_listPlayers[i]);
             }
 
-            // Swapping in a new list means the lock taken above is held on the old instance.
-            _listPlayers = tempListPlayers;
+            // Copying into the existing list keeps the lock taken above on the shared instance.
+            _listPlayers.Clear();
+            _listPlayers.AddRange(tempListPlayers);
             SortPlayers();
 
             // The scrollbar needs the new count before TopItemShown is adjusted below.
@@ -414,35 +415,36 @@ public class UIPlayerListbox : UIControl, IVertScrollable
                 }
             }
 
-            //Make the new list be the official _listPlayers
-            _listPlayers = tempListPlayers;
-        }
+            //Copy the new list into the official _listPlayers
+            _listPlayers.Clear();
+            _listPlayers.AddRange(tempListPlayers);
 
-        // Runs after the lock is released, so reselection reads _listPlayers unlocked.
-        SortPlayers();
-        _vertScrollbar.TotalItems = _listPlayers.Count;
+            // Runs inside the lock, so reselection reads _listPlayers while it is held.
+            SortPlayers();
+            _vertScrollbar.TotalItems = _listPlayers.Count;
 
-        //Reselect the previously selected player
-        _selectedItem = -1;
-        if (selectedItemString != "")
-        {
-            for (int i = 0; i < _listPlayers.Count; i++)
+            //Reselect the previously selected player
+            _selectedItem = -1;
+            if (selectedItemString != "")
             {
-                if (selectedItemString == ((UIPlayerListboxItem)_listPlayers[i]).Value)
+                for (int i = 0; i < _listPlayers.Count; i++)
                 {
-                    _selectedItem = i;
-                    break;
+                    if (selectedItemString == ((UIPlayerListboxItem)_listPlayers[i]).Value)
+                    {
+                        _selectedItem = i;
+                        break;
+                    }
                 }
             }
-        }
 
-        if (_selectedItem > -1)
-        {
-            if (_vertScrollbar.TopItemShown > _selectedItem)
-                _vertScrollbar.TopItemShown = _selectedItem;
+            if (_selectedItem > -1)
+            {
+                if (_vertScrollbar.TopItemShown > _selectedItem)
+                    _vertScrollbar.TopItemShown = _selectedItem;
 
-            if (_vertScrollbar.TopItemShown + _vertScrollbar.ItemsDisplayedAtOnce < _selectedItem)
-                _vertScrollbar.TopItemShown = _selectedItem - _vertScrollbar.ItemsDisplayedAtOnce;
+                if (_vertScrollbar.TopItemShown + _vertScrollbar.ItemsDisplayedAtOnce < _selectedItem)
+                    _vertScrollbar.TopItemShown = _selectedItem - _vertScrollbar.ItemsDisplayedAtOnce;
+            }
         }
     }
     /// <summary>
@@ -495,34 +497,35 @@ public class UIPlayerListbox : UIControl, IVertScrollable
                     tempListPlayers.Add(inGamePlayers[i]);
             }
 
-            //Make the new list be the official _listPlayers
-            _listPlayers = tempListPlayers;
-        }
+            //Copy the new list into the official _listPlayers
+            _listPlayers.Clear();
+            _listPlayers.AddRange(tempListPlayers);
 
-        SortPlayers();
-        _vertScrollbar.TotalItems = _listPlayers.Count;
+            SortPlayers();
+            _vertScrollbar.TotalItems = _listPlayers.Count;
 
-        //Reselect the previously selected player
-        _selectedItem = -1;
-        if (selectedItemString != "")
-        {
-            for (int i = 0; i < _listPlayers.Count; i++)
+            //Reselect the previously selected player
+            _selectedItem = -1;
+            if (selectedItemString != "")
             {
-                if (selectedItemString == ((UIPlayerListboxItem)_listPlayers[i]).Value)
+                for (int i = 0; i < _listPlayers.Count; i++)
                 {
-                    _selectedItem = i;
-                    break;
+                    if (selectedItemString == ((UIPlayerListboxItem)_listPlayers[i]).Value)
+                    {
+                        _selectedItem = i;
+                        break;
+                    }
                 }
             }
-        }
 
-        if (_selectedItem > -1)
-        {
-            if (_vertScrollbar.TopItemShown > _selectedItem)
-                _vertScrollbar.TopItemShown = _selectedItem;
+            if (_selectedItem > -1)
+            {
+                if (_vertScrollbar.TopItemShown > _selectedItem)
+                    _vertScrollbar.TopItemShown = _selectedItem;
 
-            if (_vertScrollbar.TopItemShown + _vertScrollbar.ItemsDisplayedAtOnce < _selectedItem)
-                _vertScrollbar.TopItemShown = _selectedItem - _vertScrollbar.ItemsDisplayedAtOnce;
+                if (_vertScrollbar.TopItemShown + _vertScrollbar.ItemsDisplayedAtOnce < _selectedItem)
+                    _vertScrollbar.TopItemShown = _selectedItem - _vertScrollbar.ItemsDisplayedAtOnce;
+            }
         }
     }
 
