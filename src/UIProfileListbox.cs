@@ -119,8 +119,8 @@ public class UIProfileListbox : UIControl, IVertScrollable
         // Row i draws item i + _topDisplayedItem, so the top index plus the drawn rows must stay
         // within the list count.
         int numLinesToDraw = _numLinesToShowAtOnce;
-        if (numLinesToDraw > _listItems.Count)
-            numLinesToDraw = _listItems.Count;
+        if (numLinesToDraw > _listItems.Count - _topDisplayedItem)
+            numLinesToDraw = _listItems.Count - _topDisplayedItem;
 
         lock (_listItems)
         {
@@ -159,10 +159,10 @@ public class UIProfileListbox : UIControl, IVertScrollable
             if (mouse.LeftButtonJustPressed && mouse.Location.X > _xLocation && mouse.Location.X <= _xLocation + 1 + _listItemWidth &&
                 mouse.Location.Y > _yLocation && mouse.Location.Y <= _yLocation + _boxHeight)
             {
-                // Row under the cursor relative to the first visible row; compared against the
-                // total count only.
+                // Row under the cursor relative to the first visible row; offset by the top row
+                // before comparing against the total count.
                 int whichListItem = (mouse.Location.Y - _yLocation) / _listItemHeight;
-                if (whichListItem > _listItems.Count - 1)
+                if (_topDisplayedItem + whichListItem > _listItems.Count - 1)
                     return;
                 _selectedItem = _topDisplayedItem + whichListItem;
                 _raiseOnChange();
@@ -231,6 +231,7 @@ public class UIProfileListbox : UIControl, IVertScrollable
     public void RemoveAllPlayers()
     {
         _selectedItem = -1;
+        _topDisplayedItem = 0;
         lock (_listItems)
         {
             _listItems.Clear();
