@@ -125,9 +125,11 @@ public class UISaveGameInfoDisplay : UIControl
 
 				for (int i = 0; i < LOLMainMenu.ThisMenu.SelectedModInfo.Maps.Length; i++)
 				{
-					// Here the full Filename is compared with MapFileName, unlike the folder- and
-					// extension-stripped comparison in the constructor.
-					if (LOLMainMenu.ThisMenu.SelectedModInfo.Maps[i].Filename == mapFileName)
+					// As in the constructor, the Filename is compared with MapFileName without
+					// folder or extension.
+					string mapFile = LOLMainMenu.ThisMenu.SelectedModInfo.Maps[i].Filename.Substring(LOLMainMenu.ThisMenu.SelectedModInfo.Maps[i].Filename.LastIndexOf(@"\") + 1);
+					mapFile = mapFile.Substring(0, mapFile.LastIndexOf("."));
+					if (mapFile == mapFileName)
 					{
 						mapName = LOLMainMenu.ThisMenu.SelectedModInfo.Maps[i].Name;
 					}
