@@ -216,6 +216,7 @@ public class UITextbox : UIControl
         {
             string sKey;
             string sTemp = this._value;
+            string oldValue = this._value;
 
             if (isUnderPopup == false && _isVisible == true)
             {
@@ -251,20 +252,22 @@ public class UITextbox : UIControl
                             else
                             {
                                 // convert the bufferdataitem into a string
+                                string sBeforeKey = sTemp;
                                 sKey = keyboard.GetCharFromKey(item, keyboard.IsShiftPressed);
                                 if (sKey != null)
                                 {
                                     sTemp += sKey;
                                 }
 
-                                // Enter is still passed to GetCharFromKey first; reloading sTemp
-                                // from _value afterwards drops any text added earlier in this same
-                                // buffer, so only the value from before this call is submitted and
-                                // kept.
+                                // Enter is still passed to GetCharFromKey first; anything it adds
+                                // is dropped, and text typed earlier in this same buffer is
+                                // submitted and kept.
                                 if (item.Offset == (int)Microsoft.DirectX.DirectInput.Key.Return)
                                 {
                                     // if the control has been submitted
                                     // raise an event.
+                                    sTemp = sBeforeKey;
+                                    this._value = sTemp;
                                     _submit();
                                     sTemp = this._value;
                                 }
@@ -344,7 +347,6 @@ public class UITextbox : UIControl
                     sTemp = sTemp.Substring(0, this._maxChars);
                 }
 
-                string oldValue = _value;
                 this._value = sTemp;
 
                 // OnChange fires only when the value really differs, not for every key handled.

@@ -24,8 +24,7 @@ public class ProfileTests
             Mouse = new DIMouse(this);
         }
 
-        // Types the keys, then runs one frame of the popup's keyboard handling (a textbox submits
-        // on Enter only what it held before that frame).
+        // Types the keys, then runs one frame of the popup's keyboard handling.
         public void Type(UIPopup popup, params Keys[] keys)
         {
             foreach (Keys key in keys)
@@ -99,12 +98,15 @@ public class ProfileTests
             form.Type(popup, Keys.Escape);
             Assert.Equal("", given);
 
-            // The first run's popup has no Cancel: Escape leaves it up.
+            // The first run's popup has no Cancel: Escape leaves it up, and Enter gives a name
+            // typed in the same frame.
             UIEnterNamePopup firstRun = new UIEnterNamePopup(false, "PopupTemplate", new Size(40, 40));
             string first = null;
             firstRun.OnDismiss += name => first = name;
             form.Type(firstRun, Keys.Escape);
             Assert.Null(first);
+            form.Type(firstRun, Keys.Z, Keys.E, Keys.D, Keys.Return);
+            Assert.Equal("zed", first);
         }
     }
 
