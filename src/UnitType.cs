@@ -108,13 +108,16 @@ public class UnitType {
                         case "Abilities":
                             delimitedAbilities = textReader.Value;
                             individualAbilities = delimitedAbilities.Split(';');
-                            abilities = new Ability[individualAbilities.GetUpperBound(0) + 1];
+                            ArrayList loadedAbilities = new ArrayList();
                             for (int k = 0; k <= individualAbilities.GetUpperBound(0); k++) {
-                                // Names are split on ';' with no trimming, so "A; B" looks up "
-                                // B". A name not in Ability.Abilities leaves a null slot that the
-                                // HasAbilityComponent loops will dereference.
-                                abilities[k] = (Ability)Ability.Abilities[individualAbilities[k]];
+                                // Names are split on ';' and trimmed. A name not in
+                                // Ability.Abilities is skipped.
+                                Ability loadedAbility = (Ability)Ability.Abilities[individualAbilities[k].Trim()];
+                                if (loadedAbility != null) {
+                                    loadedAbilities.Add(loadedAbility);
+                                }
                             }
+                            abilities = (Ability[])loadedAbilities.ToArray(typeof(Ability));
                             break;
                         case "Description":
                             description = textReader.Value;
@@ -337,7 +340,7 @@ public class UnitType {
         int resistance = ((TerrainSquareType)TerrainSquareType.TerrainSquareTypes[Race.ID + "City"]).Resistance;
         // Turns of one city's income needed to cover the cost, rounded up; e.g. cost 25 at 10 per
         // city gives 3.
-        int numberOfTurnsToRecuperateCost = (int)Math.Ceiling((float)_cost / (float)moneyPerCity);
+        int numberOfTurnsToRecuperateCost = Math.Max(1, (int)Math.Ceiling((float)_cost / (float)moneyPerCity));
         // Share of the last paid turn's income left over after paying the cost; e.g. (3*10 -
         // 25)/(3*10) = 5/30, about 0.17.
         float fractionOfLastTurnSpentOnUnitCreation = ((float)numberOfTurnsToRecuperateCost * (float)moneyPerCity - _cost) / ((float)numberOfTurnsToRecuperateCost * (float)moneyPerCity);
@@ -381,7 +384,7 @@ public class UnitType {
     } // GetExpansionEfficiency
 
     public bool HasAbilityComponent(string abilityComponentRootName) {
-        // Abilities is never null after construction from the loader, but its entries can be null.
+        // Abilities is never null after construction from the loader, and it holds no null entries.
         for (int i = 0; i <= Abilities.GetUpperBound(0); i++) {
             if (Abilities[i].HasAbilityComponent(abilityComponentRootName)) {
                 return true;
