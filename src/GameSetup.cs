@@ -2457,13 +2457,13 @@ public class GameSetup
         string keyToAdd = "";
         string stateToAdd = "";
 
-        GameMessageType ignoreThisValue;
+        GameMessageType messageType;
         // The message type is always read first, and the remaining fields must be read in the
         // order they were written. The GameOver branch reads all its fields even though only the
         // message is used.
-        ignoreThisValue = (GameMessageType)e.Message.ReceiveData.Read(typeof(GameMessageType));
+        messageType = (GameMessageType)e.Message.ReceiveData.Read(typeof(GameMessageType));
 
-        switch (ignoreThisValue)
+        switch (messageType)
         {
             case GameMessageType.SendStateString:
                 keyToAdd = packet.ReadString();
@@ -2512,7 +2512,7 @@ public class GameSetup
         }
         // The packet is still passed on to LoginHander before it is disposed, so handlers must not
         // keep it.
-        _raiseLoginHandler(ignoreThisValue, packet);
+        _raiseLoginHandler(messageType, packet);
         packet.Dispose();
     }
 
