@@ -1235,10 +1235,10 @@ public partial class AI
             }
         }
 
-        ActionOrderSort __coordinationGreed = new ActionOrderSort();
+        ActionOrderSort __actionOrder = new ActionOrderSort();
 
         // Sort decisions by the order they were committed
-        _unitDecisions.Sort(__coordinationGreed);
+        _unitDecisions.Sort(__actionOrder);
 
         lastNumUnits = _unitDecisions.Count;
         FindCityActions();
@@ -1281,10 +1281,10 @@ public partial class AI
             }
         }
 
-        ActionOrderSort __coordinationGreed = new ActionOrderSort();
+        ActionOrderSort __actionOrder = new ActionOrderSort();
 
         // Sort decisions by the order they were committed
-        _cityDecisions.Sort(__coordinationGreed);
+        _cityDecisions.Sort(__actionOrder);
     }
 
     /// <summary>
