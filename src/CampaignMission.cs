@@ -99,15 +99,15 @@ public class CampaignMission
             {
                 if (GameInProgress.GameActionQueueEvent.ActionQueue.Count > 0)
                 {
-                    object[] aqething = GameInProgress.GameActionQueueEvent.ActionQueue.ToArray();
+                    object[] queuedEvents = GameInProgress.GameActionQueueEvent.ActionQueue.ToArray();
 
                     // A queued event counts as a continuation only when its state starts with this
                     // exact unit type, character name, pose and player prefix.
                     speechMessageAction = "SPEECH:" + _unitTypeToSpeak.Name + "|" + _speechCharName + "|" + _poseNum.ToString() + "|" + _playerNum.ToString();
                     GameInProgress.GameActionQueueEvent gae;
-                    for (int i = 0; i < aqething.Length; i++)
+                    for (int i = 0; i < queuedEvents.Length; i++)
                     {
-                        gae = (GameInProgress.GameActionQueueEvent)aqething[i];
+                        gae = (GameInProgress.GameActionQueueEvent)queuedEvents[i];
                         actionState = gae.State;
 
                         // The scan skips over hover and square-selection events and stops at the
@@ -124,7 +124,7 @@ public class CampaignMission
                             break;
                         }
                     }
-                    aqething = null;
+                    queuedEvents = null;
                 }
             }
 
