@@ -2962,18 +2962,18 @@ namespace LOL
 		{
 			this._handleCommonEndOfGameTasks();
 
-			Player winningPlayer = this.CurrentPlayer;
-			Player loser = null;
+			Player concedingPlayer = this.CurrentPlayer;
+			Player winner = null;
 			if (this.CurrentPlayer.PlayerNumber == 1)
 			{
-				loser = Player.Players[2];
+				winner = Player.Players[2];
 			}
 			else
 			{
-				loser = Player.Players[1];
+				winner = Player.Players[1];
 			}
 
-			this.EndGame(GameOverType.Victory, winningPlayer.Name + " conceded.", "", loser);
+			this.EndGame(GameOverType.Victory, concedingPlayer.Name + " conceded.", "", winner);
 			GameInProgress.GameActionQueueEvent.WaitingOnCurrentEventToProcess = false;
 		}
 
@@ -5184,18 +5184,17 @@ namespace LOL
 			// Concede
 			this._handleCommonEndOfGameTasks();
 
-			Player winningPlayer = this.CurrentPlayer;
-			Player loser = null;
+			Player winner = null;
 			if (this.CurrentPlayer.PlayerNumber == 1)
 			{
-				loser = Player.Players[2];
+				winner = Player.Players[2];
 			}
 			else
 			{
-				loser = Player.Players[1];
+				winner = Player.Players[1];
 			}
 
-			this._gameOverInfo = new GameOverInfo(GameOverType.Victory, "Saved and Quit", "", loser, ThisGame, Player.Players);
+			this._gameOverInfo = new GameOverInfo(GameOverType.Victory, "Saved and Quit", "", winner, ThisGame, Player.Players);
 			GameInProgress.GameActionQueueEvent.WaitingOnCurrentEventToProcess = false;
 
 		}
