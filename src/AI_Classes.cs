@@ -573,12 +573,11 @@ public partial class AI
                 ValueAfter += unitPurchase.Cost / 2;
             }
             #region Diversify
-            // Despite the name, the condition is three or more open owned cities with a survivable
-            // spot.
-            bool goalToHaveMoreThan5Cities =
+            // Diversify with three or more open owned cities and a survivable spot.
+            bool shouldDiversify =
                 _ai._openCityCount >= 3 && __resultingDamage > 0;
             int mostOfThisUnit = 0;
-            if (goalToHaveMoreThan5Cities)
+            if (shouldDiversify)
             {
                 ArrayList diversityInfo = new ArrayList(unitTypesPossible.Length);
                 for (int i = 0; i < unitTypesPossible.Length; i++)
