@@ -458,10 +458,10 @@ public class MusicPlayer
         // play. A null name or a failed open returns without playing.
         if (!_bFileOpened)
         {
-            bool open = true;
+            bool openFailed = true;
             if (_musicFileName != null)
-                open = !Open(_device, _musicFileName, false);
-            if (open)
+                openFailed = !Open(_device, _musicFileName, false);
+            if (openFailed)
                 return;
         }
         _bLoop = loop;
