@@ -163,11 +163,11 @@ public class SI_Sound
         if (_bufferList == null) return;
 
         // Volume is all or nothing: 0.0 mutes a buffer and 1.0 restores it.
-        float silence = 0.0f;
+        float volume = 0.0f;
 
         if (bTurnOn)
         {
-            silence = 1.0f;
+            volume = 1.0f;
         }
 
         // Errors while changing volumes are ignored so that the playlist start or stop below still
@@ -177,7 +177,7 @@ public class SI_Sound
             {
                 if (!_isSoundFX(buffer))
                 {
-                    buffer.SetVolume(silence);
+                    buffer.SetVolume(volume);
                 }
             }
         }
@@ -213,18 +213,18 @@ public class SI_Sound
     {
         if (_bufferList == null)  return;
 
-        float silence = 0.0f;
+        float volume = 0.0f;
 
         if (bTurnOn)
         {
-            silence = 1.0f;
+            volume = 1.0f;
         }
 
         foreach (MusicPlayer buffer in _bufferList.Values)
         {
             if (_isSoundFX(buffer))
             {
-                buffer.SetVolume(silence);
+                buffer.SetVolume(volume);
             }
         }
     }
