@@ -324,10 +324,10 @@ public class Global
 
         // Divisor 16 splits the byte into its two hex digits. Example: 200 gives high 12 and low
         // 8, so "C8".
-        byte lowest4Bits = 16;
+        byte hexBase = 16;
 
-        highBits = (byte)(byteToConvert / lowest4Bits);
-        lowBits = (byte)(byteToConvert % lowest4Bits);
+        highBits = (byte)(byteToConvert / hexBase);
+        lowBits = (byte)(byteToConvert % hexBase);
 
         if (highBits < 10)
         {
