@@ -488,9 +488,9 @@ public class SavedGameState
         }
         else
         {
-            string[] ttt = lineList[0].Split(new char[] { '|' });
-            Checksum = Convert.ToUInt32(ttt[0]);
-            _game.Version = ttt[1];
+            string[] checksumAndVersion = lineList[0].Split(new char[] { '|' });
+            Checksum = Convert.ToUInt32(checksumAndVersion[0]);
+            _game.Version = checksumAndVersion[1];
         }
 
         _game.ModName = versionModName[0];
