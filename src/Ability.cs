@@ -664,7 +664,7 @@ public class Ability
 		Global.DrawingWrapper.FontEnd();
 
 		// Draw Ability Type
-		string text2 = abilityToShow.Description;
+		string description = abilityToShow.Description;
 		Global.DrawingWrapper.FontBegin("GeneralBoldFont");
 		if ( abilityToShow.IsActionAbility )
 		{
@@ -712,7 +712,7 @@ public class Ability
 		}
 
 		// Draw Description
-		Global.DrawingWrapper.DrawText(text2, locationX + 23, locationY + 114, 274, Color.Black);
+		Global.DrawingWrapper.DrawText(description, locationX + 23, locationY + 114, 274, Color.Black);
 		Global.DrawingWrapper.FontEnd();
 
 		if ( abilityToShow.IsActionAbility )
