@@ -23,8 +23,7 @@ public class SI_Sound
 	const int BUFSIZE = 65536 * 10;
 
 	/// <summary>
-	/// Same value as the -1 sentinel that the SoundBegin and AdjustSound overloads pass to mean
-	/// "leave unchanged".
+	/// The sentinel that the SoundBegin and AdjustSound overloads pass to mean "leave unchanged".
 	/// </summary>
 	public const int NO_VALUE = -1;
 
@@ -482,25 +481,25 @@ public class SI_Sound
 
     public void SoundBegin(string keyName)
     {
-        SoundBegin(keyName, -1, -1, false, 0, 0);
+        SoundBegin(keyName, NO_VALUE, NO_VALUE, false, 0, 0);
     }
     //································································
 
     public void SoundBegin(string keyName, bool doLoop)
     {
-        SoundBegin(keyName, -1, -1, doLoop, 0, 0);
+        SoundBegin(keyName, NO_VALUE, NO_VALUE, doLoop, 0, 0);
     }
     //································································
 
     public void SoundBegin(string keyName, int delayStart)
     {
-        SoundBegin(keyName, -1, -1, false, delayStart, 0);
+        SoundBegin(keyName, NO_VALUE, NO_VALUE, false, delayStart, 0);
     }
     //································································
 
     public void SoundBegin(string keyName, int delayStart, int delayFade)
     {
-        SoundBegin(keyName, -1, -1, false, delayStart, delayFade);
+        SoundBegin(keyName, NO_VALUE, NO_VALUE, false, delayStart, delayFade);
     }
     //································································
 
@@ -517,14 +516,14 @@ public class SI_Sound
         {
             Microsoft.DirectX.DirectSound.SecondaryBuffer s = buffer.Buffer;
 
-            // -1 for position or volume leaves that setting unchanged. Both are applied even if
-            // the sound then stays muted because its group is off.
-            if (s != null && bytePosition != -1)
+            // NO_VALUE for position or volume leaves that setting unchanged. Both are applied even
+            // if the sound then stays muted because its group is off.
+            if (s != null && bytePosition != NO_VALUE)
             {
                 s.SetCurrentPosition(bytePosition);
             }
 
-            if (s != null && volume != -1)
+            if (s != null && volume != NO_VALUE)
             {
                 // DirectSound volume is in hundredths of a decibel: 0 is full volume and negative
                 // values attenuate.
@@ -545,7 +544,7 @@ public class SI_Sound
 
 	public void AdjustSound(string keyName, int bytePosition)
 	{
-		AdjustSound(keyName, bytePosition, -1, -1);
+		AdjustSound(keyName, bytePosition, NO_VALUE, NO_VALUE);
 	}
 
 	//································································
@@ -563,17 +562,17 @@ public class SI_Sound
         {
             Microsoft.DirectX.DirectSound.SecondaryBuffer s = buffer.Buffer;
 
-            if (s != null && bytePosition != -1)
+            if (s != null && bytePosition != NO_VALUE)
             {
                 s.SetCurrentPosition(bytePosition);
             }
 
-            if (s != null && frequency != -1)
+            if (s != null && frequency != NO_VALUE)
             {
                 s.Frequency = frequency;
             }
 
-            if (s != null && volume != -1)
+            if (s != null && volume != NO_VALUE)
             {
                 s.Volume = volume;
             }
