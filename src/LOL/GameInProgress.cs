@@ -1959,7 +1959,7 @@ namespace LOL
 		{
 			if (InternetGameSettings.InInternetGame && this._isDisconnected)
 			{
-				if ((DateTime.Now - this._timeOfDisconnection).TotalMilliseconds > 120000)
+				if ((DateTime.Now - this._timeOfDisconnection).TotalMilliseconds > Global.ReconnectTimeoutLength)
 				{
 					if (this._isClientThatLostConnection)
 					{
