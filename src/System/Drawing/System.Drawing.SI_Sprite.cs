@@ -212,7 +212,7 @@ namespace System.Drawing
 
             // Chunking happens when either side exceeds 256; a 1000x200 image becomes four
             // chunks in one row.
-            if (w > 256 || h > 256)
+            if (w > _chunkSize || h > _chunkSize)
             {
                 _textureChunks = CreateChunks(device, srcSurface);
             }
