@@ -235,7 +235,7 @@ public class UIStatGraph : UIControl
                     Global.DrawingWrapper.DrawLine(lastX[x2] + 3, lastY[x2] + 3, drawX + 3, drawY + 3, _dataLines[x2].DataColor, 3);
                 }
 
-                Global.DrawingWrapper.DrawBox(drawX, drawY, 7, 7, _dataLines[x2].DataColor);
+                Global.DrawingWrapper.DrawBox(drawX, drawY, POINTWIDTH, POINTWIDTH, _dataLines[x2].DataColor);
                 lastX[x2] = drawX;
                 lastY[x2] = drawY;
             }
