@@ -41,10 +41,10 @@ namespace LOL
             _UIControls = new UIControlContainer();
             _UIControls.Add("LoginBackgroundBox", new UIBox(_UIControls, 40, 280, 355, 275, Color.FromArgb(160, 0, 0, 0), Color.White));
             _UIControls.Add("LabelUsername", new UILabel(_UIControls, "Username:", "GeneralBoldFont", 60, 302, Color.Gold, Color.Gold));
-            _UIControls.Add("TextboxUsername", new UITextbox(_UIControls, 150, 300, 220, 25, "12ptBoldFont", 15, Color.Black, Color.Gold, false, 1, InternetGameSettings.Username));
+            _UIControls.Add("TextboxUsername", new UITextbox(_UIControls, 150, 300, 220, 25, "12ptBoldFont", UsernameMaxLength, Color.Black, Color.Gold, false, 1, InternetGameSettings.Username));
             ((UITextbox)_UIControls["TextboxUsername"]).OnSubmit += new UITextbox.OnSubmitEventHandler(_usernameSubmit);
             _UIControls.Add("LabelPassword", new UILabel(_UIControls, "Password:", "GeneralBoldFont", 60, 342, Color.Gold, Color.Gold));
-            _UIControls.Add("TextboxPassword", new UITextbox(_UIControls, 150, 340, 220, 25, "12ptBoldFont", 15, Color.Black, Color.Gold, true, 2, ""));
+            _UIControls.Add("TextboxPassword", new UITextbox(_UIControls, 150, 340, 220, 25, "12ptBoldFont", PasswordMaxLength, Color.Black, Color.Gold, true, 2, ""));
             ((UITextbox)_UIControls["TextboxPassword"]).OnSubmit += new UITextbox.OnSubmitEventHandler(_passwordSubmit);
             
             _UIControls.Add("ButtonLogin", new UIButton(_UIControls, 153, 26, 217, 420, "LoginButton"));
