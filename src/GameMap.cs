@@ -320,11 +320,11 @@ public  class GameMap
     }
 
     public static int GetXMapCoordinateFromMouseLocation(Point MouseLocation)
-    {   return MouseLocation.X / 40;
+    {   return MouseLocation.X / TerrainSquare.TerrainSquareWidth;
     }
 
     public static int GetYMapCoordinateFromMouseLocation(Point MouseLocation)
-    {   return MouseLocation.Y / 40;
+    {   return MouseLocation.Y / TerrainSquare.TerrainSquareHeight;
     }
 
     public static bool CalculateValidActionTargetsForUnit(Unit unit, int unitLocationX, int unitLocationY,
@@ -420,7 +420,7 @@ public  class GameMap
     /// <returns></returns>
     public static int[,] CalculateStreamlinedMoveMapForUnit(Unit unit, TerrainSquare[,] gameMapOfTerrainSquares)
     {
-        int[,] valuesToUse = new int[15, 15];
+        int[,] valuesToUse = new int[NumCellsX, NumCellsY];
 
         //Cleanup the initial values
         for (int x = 0; x < GameMap.NumCellsX; x++)
@@ -1552,12 +1552,12 @@ public  class GameMap
     #region Private functions_________________________________
     //Map to pixels
     public int GetTerrainSquareXCoordinateFromMapcoordinate(int x)
-    {   return x * 40;
+    {   return x * TerrainSquare.TerrainSquareWidth;
     }
 
     //Map to pixels
     public int GetTerrainSquareYCoordinateFromMapcoordinate(int y)
-    {   return y * 40;
+    {   return y * TerrainSquare.TerrainSquareHeight;
     }
 
     public void ComputeValidMoveMapForRightClick(int unitLocationX, int unitLocationY)
