@@ -408,7 +408,7 @@ public class LOLMainMenu
             // Log in to lobby server.
             if (loginScreenResults == LobbyLoginScreenResults.LoginToLobbyServer)
             {
-                serverConnectResult = ConnectScreen.ConnectToLobbyServer(GameProfile.CurrentGameProfile.LobbyServerAddress, 1337, "{CF102364-2677-4a22-9009-BC86CF368A06}", 15.0f, out _lobbyClient, _mouse, _keyboard, _chatLobby);
+                serverConnectResult = ConnectScreen.ConnectToLobbyServer(GameProfile.CurrentGameProfile.LobbyServerAddress, ChatLobby.LobbyServerPort, ChatLobby.LobbyServerGuid, ChatLobby.ServerConnectTimeout, out _lobbyClient, _mouse, _keyboard, _chatLobby);
             }
 
 
@@ -460,7 +460,7 @@ public class LOLMainMenu
             GameSetup gameSetup = new GameSetup(_selectedModInfo, true, false, topPlayerInfo, bottomPlayerInfo, GameSetup.TypeOfSetup.NetworkUnrated);
 
             ServerConnectResult serverConnectResult = ServerConnectResult.None;
-            serverConnectResult = ConnectScreen.ConnectToGameServer(GameProfile.CurrentGameProfile.GameServerAddress, 21337, "{CF102364-2677-4a22-9009-BC86CF368A07}", 15.0f, out _gameClient, _mouse, _keyboard, gameSetup);
+            serverConnectResult = ConnectScreen.ConnectToGameServer(GameProfile.CurrentGameProfile.GameServerAddress, Global.GameServerPort, Global.GameServerGuid, Global.ServerConnectTimeout, out _gameClient, _mouse, _keyboard, gameSetup);
 
             // GameSetup
             if (serverConnectResult == ServerConnectResult.LoginComplete)

@@ -5087,10 +5087,10 @@ namespace LOL
 			IPAddress serverIP = IPAddress.Parse(GameProfile.CurrentGameProfile.GameServerAddress);
 			Address hostAddress = new Address(serverIP);
 			hostAddress.ServiceProvider = Address.ServiceProviderTcpIp;
-			hostAddress.AddComponent(Address.KeyPort, 21337);
+			hostAddress.AddComponent(Address.KeyPort, Global.GameServerPort);
 
 			ApplicationDescription appDesc = new ApplicationDescription();
-			appDesc.GuidApplication = new Guid("{CF102364-2677-4a22-9009-BC86CF368A07}");
+			appDesc.GuidApplication = new Guid(Global.GameServerGuid);
 			appDesc.Flags = SessionFlags.ClientServer | SessionFlags.NoDpnServer;
 
 			this._gameClient.Connect(appDesc, hostAddress, localhost, null, out this._reconnectAsynchHandle, 0);
