@@ -458,7 +458,7 @@ public class GameOverScreen
         // Both players must have asked, and only the winner's client sends the initiation, so the
         // server receives it once.
         if ((_localPlayerWantsRematch) && (_remotePlayerWantsRematch) &&
-            (InternetGameSettings.Username == ((_gameOverInfo.WinningPlayer != null) ? _gameOverInfo.WinningPlayer : _gameOverInfo.Players[1]).Name))
+            (InternetGameSettings.Username == (_gameOverInfo.WinningPlayer ?? _gameOverInfo.Players[1]).Name))
         {
             ((UITextarea)_UIControls["Historybox"]).AddMessage("*** Rematch initiated -- letting server know ***", Color.Gold);
             InternetGameSettings.SendRematchInitiationMessage();

@@ -252,21 +252,19 @@ public class UITextbox : UIControl
                             else
                             {
                                 // convert the bufferdataitem into a string
-                                string sBeforeKey = sTemp;
                                 sKey = keyboard.GetCharFromKey(item, keyboard.IsShiftPressed);
                                 if (sKey != null)
                                 {
                                     sTemp += sKey;
                                 }
 
-                                // Enter is still passed to GetCharFromKey first; anything it adds
-                                // is dropped, and text typed earlier in this same buffer is
+                                // Enter is still passed to GetCharFromKey first, which gives no
+                                // character for it; text typed earlier in this same buffer is
                                 // submitted and kept.
                                 if (item.Offset == (int)Microsoft.DirectX.DirectInput.Key.Return)
                                 {
                                     // if the control has been submitted
                                     // raise an event.
-                                    sTemp = sBeforeKey;
                                     this._value = sTemp;
                                     _submit();
                                     sTemp = this._value;
