@@ -725,9 +725,7 @@ public class ChatLobby
                 bool isRegisteredUser = (bool)ev.Args[6];
                 string playerPrefString = (string)ev.Args[7];
 
-                // Args 4 and 5 are passed in the order they were queued, into AddUser's positional
-                // parameters.
-                this.AddUser(playerID, messageToAdd, winAmount, lossAmount, levelAmount, xpAmount, isRegisteredUser, true, playerPrefString);
+                this.AddUser(playerID, messageToAdd, winAmount, lossAmount, xpAmount, levelAmount, isRegisteredUser, true, playerPrefString);
                 InternetGameSettings.NetworkMessageHistory.AddMessageToHistory("***RECEIVED -- LOBBY: UserLogon:  " + messageToAdd);
                 Global.MakeWindowFlashAndBeepIfNotActive();
             }
@@ -1162,7 +1160,7 @@ public class ChatLobby
                                 playerPreferences = recievedPacket.ReadString();
                             }
                             catch { }
-                            _inGamePlayerList.Add(new UIPlayerListbox.UIPlayerListboxItem((UIPlayerListbox)_UIControls["ChatLobbyPlayerList"], usernameToAdd, playerID, winAmount, lossAmount, levelAmount, xpAmount, isRegisteredUser, true));
+                            _inGamePlayerList.Add(new UIPlayerListbox.UIPlayerListboxItem((UIPlayerListbox)_UIControls["ChatLobbyPlayerList"], usernameToAdd, playerID, winAmount, lossAmount, xpAmount, levelAmount, isRegisteredUser, true));
                         }
                     }
                     ((UIPlayerListbox)_UIControls["ChatLobbyPlayerList"]).UpdateInGamePlayers(_inGamePlayerList);
@@ -1185,7 +1183,7 @@ public class ChatLobby
                             playerPreferences = recievedPacket.ReadString();
                         }
                         catch { }
-                        this.AddUser(playerID, usernameToAdd, winAmount, lossAmount, levelAmount, xpAmount, isRegisteredUser, false, playerPreferences);
+                        this.AddUser(playerID, usernameToAdd, winAmount, lossAmount, xpAmount, levelAmount, isRegisteredUser, false, playerPreferences);
                     }
                     InternetGameSettings.NetworkMessageHistory.AddMessageToHistory("***RECEIVED -- LOBBY: CurrentUserList");
                     break;

@@ -513,13 +513,14 @@ public class GameOverScreen
             return;
         }
 
-        // Looks for the local player only in slots 1 and 2.
+        // Looks for the local player only in slots 1 and 2; an observer has neither seat, and the
+        // chat message names a seat, so an observer's message is not sent.
         for (int num = 1; num <= 2; num++)
             if (Player.Players[num].ThisPlayerType == Player.PlayerType.Local)
                 chattingPlayer = Player.Players[num];
 
         if (chattingPlayer == null)
-            throw new ArgumentNullException("__chattingPlayer", "__chattingPlayer was null in _submitInternetChatMessage().");
+            return;
 
         ((UITextarea)_UIControls["Historybox"]).AddMessage(chattingPlayer.Name + ": " + message, chattingPlayer.PlayerColor[(int)Player.PlayerColorDefs.DefaultColor]);
         ((UITextbox)_UIControls["Chatbox"]).Value = "";

@@ -46,7 +46,6 @@ public class UICampaignTabSet
 
     public void SelectNewTab(int newSelectedTab, bool userChanged)
     {
-        this._selectedCampaignTab.Deselect(userChanged);
-        this._selectedCampaignTab = this._uiCampaignTabs[newSelectedTab];
+        this._uiCampaignTabs[newSelectedTab].Select(userChanged);
     }
 }

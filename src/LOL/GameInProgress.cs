@@ -5304,9 +5304,11 @@ namespace LOL
 						chattingPlayer = Player.Players[i];
 					}
 				}
+				// An observer has neither seat, and the chat message names a seat, so an observer's
+				// message is not sent.
 				if (chattingPlayer == null)
 				{
-					throw new ArgumentNullException("__chattingPlayer", "__chattingPlayer was null in _submitInternetChatMessage().");
+					return;
 				}
 			}
 			else
